@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Data.OleDb;
-using BusinessLogicLayer;
 
 public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
 {

@@ -11,7 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.Services;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using BusinessLogicLayer;
 
 
 public class management_frm_SlipBookStock : System.Web.UI.Page

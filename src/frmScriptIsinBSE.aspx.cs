@@ -9,8 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
-using BaseGeneres;
-using SQLCSVExports;
 using ExportCSV.Classes;
 
 public partial class management_frmScriptIsinBSE : System.Web.UI.Page

@@ -1,0 +1,22 @@
+-- The tables and columns that the site's own SQL names (pages, DBEngine, the views' data sources).
+CREATE TABLE tbl_trans_PageAccess (pa_userid varchar(20) NOT NULL, pa_page varchar(200) NOT NULL);
+CREATE TABLE tbl_master_company (cmp_internalid varchar(20) PRIMARY KEY, cmp_Name varchar(100));
+CREATE TABLE tbl_master_exchange (exh_cntId int PRIMARY KEY, exh_shortName varchar(20));
+CREATE TABLE tbl_master_companyExchange (exch_internalId int PRIMARY KEY, exch_compId varchar(20), exch_exchId int, exch_segmentId varchar(20), exch_membershipType varchar(50), exch_TMCode varchar(20));
+CREATE TABLE tbl_master_segment (seg_id int PRIMARY KEY, seg_name varchar(50));
+CREATE TABLE tbl_master_companyDp (dp_companyId varchar(20), dp_dpid varchar(20), dp_depository varchar(10));
+CREATE TABLE tbl_trans_Lastsegment (ls_lastCompany varchar(20), ls_lastSegment int);
+CREATE TABLE Master_Settlements (settlements_Number varchar(7), settlements_TypeSuffix char(1), settlements_ExchangeSegmentId int, Settlements_StartDateTime datetime, Settlements_EndDateTime datetime, Settlements_FundsPayin datetime, Settlements_FundsPayout datetime);
+CREATE TABLE Master_Equity (Equity_SeriesID int, Equity_ExchSegmentID int);
+CREATE TABLE Master_Products (Products_ID int PRIMARY KEY, Products_Name varchar(100));
+CREATE TABLE Master_Exchange (Exchange_ID int PRIMARY KEY, Exchange_Name varchar(100));
+CREATE TABLE Master_Currency (Currency_ID int PRIMARY KEY, Currency_Name varchar(50));
+CREATE TABLE Master_ChargeGroup (ChargeGroup_Code varchar(20), ChargeGroup_Name varchar(100), ChargeGroup_Type varchar(2));
+CREATE TABLE Config_SettlementFee (SettlementFee_ID int PRIMARY KEY, SettlementFee_CompanyID varchar(20), SettlementFee_SegmentID int, SettlementFee_ProductID int, SettlementFee_ExchangeID int, SettlementFee_ChargeCurrency int, SettlementFee_GroupCode varchar(20), SettlementFee_Rate decimal(10,4), SettlementFee_STApplicable char(1), SettlementFee_DateFrom datetime, SettlementFee_DateTo datetime);
+CREATE TABLE Config_DPChargeMain (DPChargeMain_ID int PRIMARY KEY, DPChargeMain_DPID varchar(20), DPChargeMain_BenAcGrpID varchar(20), DPChargeMain_DateFrom datetime, DPChargeMain_DateTo datetime);
+CREATE TABLE Trans_COMCustomerTrades (COMCustomerTrades_ID int PRIMARY KEY, COMCustomerTrades_Companyid varchar(20), COMCustomerTrades_ExchangeSegment int, COMCustomerTrades_SettlementNumber varchar(7), COMCustomerTrades_SettlementType char(1), COMCustomerTrades_TradeDate datetime, COMCustomerTrades_CustomerID varchar(20), COMCustomerTrades_ProductSeriesID varchar(20), COMCustomerTrades_CONTRACTNOTENUMBER varchar(20));
+CREATE TABLE master_nsdlclients (nsdlclients_benaccountid varchar(8), nsdlclients_correspondingbpid varchar(8), NsdlClients_BenAccountCategory int);
+CREATE TABLE master_nsdlbplist (nsdlbplist_bpid varchar(8), NsdlBPList_BPRole int, nsdlbplist_associatedccid varchar(8));
+CREATE TABLE MASTER_CDSLCLIENTS (CDSLCLIENTS_BOID varchar(16), CDSLCLIENTS_EXCHANGEID varchar(8));
+CREATE TABLE Master_NsdlMarketTypes (NsdlMarketType_CCID varchar(8), NsdlMarketType_dpmcode varchar(10), NsdlMarketType_Description varchar(100));
+CREATE TABLE Master_cdslMarketTypes (CdslMarketTypes_ExchangeID varchar(8), cdslMarketTypes_typeid varchar(10), cdslMarketTypes_Description varchar(100));
