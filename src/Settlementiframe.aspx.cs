@@ -117,9 +117,8 @@ public partial class management_Settlementiframe : System.Web.UI.Page
 
                 SQLProcedures.SelectProcedureArr("SP_INSUP_CSTC1", InputName, InputType, InputValue);
 
+                importstatus.Text = "File " + fileName + " Successfully Updated";
             }
-
-            importstatus.Text = "File " + fileName + " Successfully Updated";
 
             if (System.IO.File.Exists(systemfilepath) == true)
             {
