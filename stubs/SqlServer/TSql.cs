@@ -1,0 +1,147 @@
+// Stand-in for SQL Server used by this project's tests and start script:
+// rewrites the few T-SQL forms the project sends (batches and sp_executesql text) into SQLite.
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn;
+
+public static class TSql
+{
+    static readonly (Regex, string)[] Simple =
+    {
+        (new Regex(@"\[?\bdbo\]?\.", RegexOptions.IgnoreCase), ""),
+        (new Regex(@"\[([^\]\r\n]*)\]"), "\"$1\""),
+        (new Regex(@"\bisnull\s*\(", RegexOptions.IgnoreCase), "ifnull("),
+        (new Regex(@"\blen\s*\(", RegexOptions.IgnoreCase), "length("),
+        (new Regex(@"\bsubstring\s*\(", RegexOptions.IgnoreCase), "substr("),
+        (new Regex(@"\bgetdate\s*\(\s*\)", RegexOptions.IgnoreCase), "datetime('now','localtime')"),
+        (new Regex(@"@@identity\b|\bscope_identity\s*\(\s*\)", RegexOptions.IgnoreCase), "last_insert_rowid()"),
+    };
+
+    static readonly Regex PlusBefore = new(@"\+(?=\s*$)"), PlusAfter = new(@"^(\s*)\+");   // 'a' + b, b + 'a'
+    static readonly Regex NPrefix = new(@"(?<![\w@#$])[Nn]$");   // N'...' (the code ends right before a literal)
+
+    public static string Rewrite(string sql)
+    {
+        var sb = new StringBuilder();
+        int i = 0;
+        while (i < sql.Length)
+        {
+            int q = sql.IndexOfAny(new[] { '\'', '"' }, i);
+            string code = sql.Substring(i, (q < 0 ? sql.Length : q) - i);
+            foreach (var (regex, replacement) in Simple)
+                code = regex.Replace(code, replacement);
+            if (q >= 0 && sql[q] == '\'') code = PlusBefore.Replace(NPrefix.Replace(code, ""), "||");
+            if (i > 0 && sql[i - 1] == '\'') code = PlusAfter.Replace(code, "$1||");
+            sb.Append(code);
+            if (q < 0) break;
+            int end = QuoteEnd(sql, q);
+            sb.Append(sql, q, end - q);
+            i = end;
+        }
+        sql = RewriteConvert(sb.ToString());
+        return RewriteTop(sql);
+    }
+
+    // Index just past the literal or quoted identifier starting at 'at' ('' or "" inside is an escape).
+    static int QuoteEnd(string s, int at)
+    {
+        char quote = s[at];
+        int i = at + 1;
+        while (i < s.Length)
+        {
+            if (s[i] == quote)
+            {
+                if (i + 1 < s.Length && s[i + 1] == quote) { i += 2; continue; }
+                return i + 1;
+            }
+            i++;
+        }
+        return s.Length;
+    }
+
+    // true for each character inside a literal or quoted identifier
+    static bool[] Mask(string s)
+    {
+        var mask = new bool[s.Length + 1];
+        for (int i = 0; i < s.Length; i++)
+            if (s[i] == '\'' || s[i] == '"')
+            {
+                int end = QuoteEnd(s, i);
+                for (int j = i; j < end; j++) mask[j] = true;
+                i = end - 1;
+            }
+        return mask;
+    }
+
+    static Match LastUnmasked(Regex regex, string s, bool[] mask) =>
+        regex.Matches(s).LastOrDefault(m => !mask[m.Index]);
+
+    // From just after an opening paren (or any point), the index of the ')' closing the current level,
+    // or of a ';' at this level, or the end of the text.
+    static int LevelEnd(string s, int from, bool[] mask, bool stopAtSemicolon)
+    {
+        int depth = 0;
+        for (int i = from; i < s.Length; i++)
+        {
+            if (mask[i]) continue;
+            if (s[i] == '(') depth++;
+            else if (s[i] == ')') { if (depth == 0) return i; depth--; }
+            else if (s[i] == ';' && depth == 0 && stopAtSemicolon) return i;
+        }
+        return s.Length;
+    }
+
+    static readonly Regex ConvertCall = new(@"\bconvert\s*\(", RegexOptions.IgnoreCase);
+
+    static string RewriteConvert(string s)
+    {
+        while (true)
+        {
+            bool[] mask = Mask(s);
+            Match m = LastUnmasked(ConvertCall, s, mask);
+            if (m == null) return s;
+            int open = m.Index + m.Length - 1, close = LevelEnd(s, open + 1, mask, false);
+            var args = new List<string>();
+            int depth = 0, start = open + 1;
+            for (int i = open + 1; i < close; i++)
+            {
+                if (mask[i]) continue;
+                if (s[i] == '(') depth++;
+                else if (s[i] == ')') depth--;
+                else if (s[i] == ',' && depth == 0) { args.Add(s.Substring(start, i - start).Trim()); start = i + 1; }
+            }
+            args.Add(s.Substring(start, close - start).Trim());
+            string replacement = args.Count < 2 ? "CAST(NULL AS TEXT)" : ConvertExpression(args);
+            s = s.Substring(0, m.Index) + replacement + s.Substring(Math.Min(close + 1, s.Length));
+        }
+    }
+
+    // CONVERT(varchar(n), d, 106) -> 'dd Mon yyyy'; CONVERT(varchar[(n)], x) -> CAST(x AS TEXT); CONVERT(type, x) -> CAST(x AS type)
+    static string ConvertExpression(List<string> args)
+    {
+        string type = args[0], e = args[1];
+        if (!Regex.IsMatch(type, @"^n?(var)?char\b", RegexOptions.IgnoreCase)) return $"CAST({e} AS {type})";
+        string text = args.Count > 2 && args[2] == "106"
+            ? $"(strftime('%d', {e}) || ' ' || substr('JanFebMarAprMayJunJulAugSepOctNovDec', strftime('%m', {e}) * 3 - 2, 3) || ' ' || strftime('%Y', {e}))"
+            : $"CAST({e} AS TEXT)";
+        Match length = Regex.Match(type, @"\(\s*(\d+)\s*\)");
+        return length.Success ? $"substr({text}, 1, {length.Groups[1].Value})" : text;
+    }
+
+    static readonly Regex TopClause = new(@"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s*", RegexOptions.IgnoreCase);
+
+    // select top n ... [ ) | ; | end ]  ->  select ... LIMIT n
+    static string RewriteTop(string s)
+    {
+        while (true)
+        {
+            bool[] mask = Mask(s);
+            Match m = LastUnmasked(TopClause, s, mask);
+            if (m == null) return s;
+            int end = LevelEnd(s, m.Index + m.Length, mask, true);
+            s = s.Substring(0, m.Index) + "select " + m.Groups[1].Value + s.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd()
+                + " LIMIT " + m.Groups[2].Value + s.Substring(end);
+        }
+    }
+}
