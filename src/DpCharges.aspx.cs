@@ -75,6 +75,8 @@ public partial class management_Config_DpCharges : System.Web.UI.Page, System.We
             txtAccount.Attributes.Add("onkeyup", "CallAjax(this,'Acc',event)");
             txtGroup.Attributes.Add("onkeyup", "CallAjax(this,'GroupHrchyDP',event)");
         }
+        // The DP list is bound for the chosen company (the posted one on postbacks).
+        FillDPCombo(Convert.ToString(cmbCompany.Value));
         // This is registered on every request, postbacks included, so the client always has
         // CallServer.
         string cbReference4 = Page.ClientScript.GetCallbackEventReference(this, "arg", "ReceiveServerData", "context");

@@ -179,7 +179,7 @@ public class management_frm_SlipBookStock : System.Web.UI.Page
             else
             { CmdOp.Parameters.AddWithValue("Remarks", System.DBNull.Value); }
             CmdOp.Parameters.AddWithValue("user", Session["userid"].ToString());
-            CmdOp.Parameters.AddWithValue("stockEntryDate", string.Format("{0:dd MMMM yyyy}", txtStockDate.Value.ToString()));
+            CmdOp.Parameters.AddWithValue("stockEntryDate", string.Format("{0:dd MMMM yyyy}", txtStockDate.Value));
 
             CmdOp.CommandTimeout = 0;
             SqlDataAdapter sda = new SqlDataAdapter();
