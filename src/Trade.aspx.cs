@@ -89,8 +89,6 @@ public partial class management_trade : System.Web.UI.Page
                 pagecount = (ds.Tables[0].Rows.Count / pageSize) + 1;
                 TotalPages.Value = pagecount.ToString();
 
-                grdTradeProcess.PageIndex = pageindex;
-                CurrentPage.Value = pageindex.ToString();
                 if (pageindex <= 0)
                 {
                     pageindex = 0;
@@ -108,6 +106,8 @@ public partial class management_trade : System.Web.UI.Page
                     pageindex = int.Parse(TotalPages.Value.ToString()) - 1;
                     System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide1", "Disable('N');", true);
                 }
+                grdTradeProcess.PageIndex = pageindex;
+                CurrentPage.Value = pageindex.ToString();
                 grdTradeProcess.DataSource = ds;
                 grdTradeProcess.DataBind();
 

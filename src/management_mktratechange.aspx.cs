@@ -268,9 +268,8 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         txtMarketValue.Text = Convert.ToString(Convert.ToDecimal(val) * Convert.ToDecimal(txtUnitPriceQuantity.Text));
         string startpos_id = null;
         // This builds the id of the next row's rate box so focus moves down. For example
-        // "grdmktrate_ctl05_txtUnitPric" becomes "grdmktrate_ctl6_txtUnitPric". The number is not
-        // zero-padded, so a two-digit row keeps its form only from ctl10 upward.
-        startpos_id = id1[0].ToString() + "_" + val1.Substring(0, 3) + (rowno + 1) + "_" + id1[2].ToString();
+        // "grdmktrate_ctl05_txtUnitPric" becomes "grdmktrate_ctl06_txtUnitPric".
+        startpos_id = id1[0].ToString() + "_" + val1.Substring(0, 3) + (rowno + 1).ToString("00") + "_" + id1[2].ToString();
         ScriptManager.RegisterStartupScript(this, this.GetType(), "tabindexset", "tabindexset('" + startpos_id + "');", true);
     }
     protected void btnupdate_Click(object sender, EventArgs e)

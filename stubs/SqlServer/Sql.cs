@@ -336,6 +336,7 @@ public class SqlEngine : IDisposable
     // child element names match the table's columns ignoring case.
     long RunXmlInsert(string table, string xml)
     {
+        if (!xml.TrimStart().StartsWith("<")) return 0;   // no document (a mode that does not use it passes e.g. 'NA')
         List<string> columns = TableColumns(table);
         XNamespace schema = "http://www.w3.org/2001/XMLSchema";
         var rows = new List<(List<string>, List<string>)>();

@@ -19,6 +19,8 @@ public static class TSql
     };
 
     static readonly Regex PlusBefore = new(@"\+(?=\s*$)"), PlusAfter = new(@"^(\s*)\+");   // 'a' + b, b + 'a'
+    // '12/14/2026 00:00:00' (a DateTime as invariant text, as SQL Server reads it next to a datetime) -> '2026-12-14 00:00:00'
+    static readonly Regex UsDate = new(@"^'(\d\d)/(\d\d)/(\d{4}) (\d\d):(\d\d):(\d\d)'$");
     static readonly Regex NPrefix = new(@"(?<![\w@#$])[Nn]$");   // N'...' (the code ends right before a literal)
 
     public static string Rewrite(string sql)
@@ -36,7 +38,7 @@ public static class TSql
             sb.Append(code);
             if (q < 0) break;
             int end = QuoteEnd(sql, q);
-            sb.Append(sql, q, end - q);
+            sb.Append(UsDate.Replace(sql.Substring(q, end - q), "'$3-$1-$2 $4:$5:$6'"));
             i = end;
         }
         sql = RewriteConvert(sb.ToString());
