@@ -13,7 +13,7 @@ public class Browser
 {
     readonly HttpClient http;
     readonly Site site;
-    public string Url, Html, ContentType;
+    public string Url, Html, ContentType, FileName;
     public HttpStatusCode Status;
     public byte[] Body;
 
@@ -102,6 +102,7 @@ public class Browser
         Status = response.StatusCode;
         Body = response.Content.ReadAsByteArrayAsync().Result;
         ContentType = response.Content.Headers.ContentType?.MediaType;
+        FileName = response.Content.Headers.ContentDisposition?.FileName?.Trim('"');
         Html = System.Text.Encoding.UTF8.GetString(Body);
         if (response.RequestMessage.RequestUri.AbsolutePath != "/" + Url.Split('?')[0]) Url = response.RequestMessage.RequestUri.PathAndQuery.TrimStart('/');
         return Html;

@@ -1264,8 +1264,8 @@ namespace ASP {
 
         protected void btnshow1_Click(object sender, EventArgs e) {
             Session["VerificationDate"] = dtentrydate.Value.ToString();
-            Load_Matched_UnMatchedRecord_InGrids();
             CmbRecordChoser.SelectedIndex = 0;
+            Load_Matched_UnMatchedRecord_InGrids();
         }
 
         protected void GvMatchedRecord_CancelRowEditing(object sender, ASPxStartRowEditingEventArgs e) {
