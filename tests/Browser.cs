@@ -12,14 +12,12 @@ using System.Text.RegularExpressions;
 public class Browser
 {
     readonly HttpClient http;
-    readonly Site site;
     public string Url, Html, ContentType, FileName;
     public HttpStatusCode Status;
     public byte[] Body;
 
     public Browser(Site site)
     {
-        this.site = site;
         http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true }) { BaseAddress = new Uri(site.BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
     }
 
