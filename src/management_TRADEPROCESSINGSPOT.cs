@@ -218,12 +218,12 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
         }
         if (rdbClientSelected.Checked == true && rdbInstrumentALL.Checked == true)
         {
-            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "COMCustomerTrades_CustomerID", "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND COMCustomerTrades_ProductSeriesID IN(" + QuoteList(HiddenField_Scrip.Value) + ") AND COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
+            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
 
         }
-        if (rdbClientSelected.Checked == true && rdbInstrumentSelected.Checked == true)
+        if (rdbInstrumentSelected.Checked == true)
         {
-            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "COMCustomerTrades_CustomerID", "COMCustomerTrades_ProductSeriesID IN(" + QuoteList(HiddenField_Scrip.Value) + ") AND  COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
+            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", (rdbClientSelected.Checked == true ? "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND " : "") + "COMCustomerTrades_ProductSeriesID IN(" + QuoteList(HiddenField_Scrip.Value) + ") AND  COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
 
         }
         coun = cont.Rows.Count;
@@ -232,7 +232,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
         {
             ScriptManager.RegisterStartupScript(this, this.GetType(), "confirmmessage", "confirmmessage();", true);
         }
-        else if (cont.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == null)
+        else if (cont.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == "")
         {
             delcontract();
         }

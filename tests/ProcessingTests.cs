@@ -82,7 +82,7 @@ public class ProcessingTests
 
     static Dictionary<string, string> With(Dictionary<string, string> values, string key, string value) => new(values) { [key] = value };
 
-    string[] Contracts(string company) => site.Rows("select ifnull(COMCustomerTrades_CONTRACTNOTENUMBER, '-') from Trans_COMCustomerTrades where COMCustomerTrades_Companyid = @p0 order by 1", company).Select(r => r[0]).ToArray();
+    string[] Contracts(string company) => site.Rows("select ifnull(COMCustomerTrades_CONTRACTNOTENUMBER, '-') from Trans_COMCustomerTrades where COMCustomerTrades_Companyid = @p0 order by COMCustomerTrades_ID", company).Select(r => r[0]).ToArray();
 
     [Fact]
     public void SpotTradesAreProcessedAndClientsWithoutBrokerageExported()
@@ -96,7 +96,7 @@ public class ProcessingTests
         Assert.Equal(Today, browser.Fields()["dtto"]);
         browser.Post("btngenerate", June, button: true);
         Assert.Contains("ALERTSTATUS(1,1);", browser.Html);
-        Assert.Equal(new[] { "-", "-", "CN-C1-20260602" }, Contracts("P9"));
+        Assert.Equal(new[] { "CN-C1-20260602", "-", "-" }, Contracts("P9"));
         browser.Post("btnhtmlcreate", button: true);
         Assert.Equal("application/vnd.ms-excel", browser.ContentType);
         Assert.Contains("<td>C2</td>", browser.Html);
@@ -111,23 +111,32 @@ public class ProcessingTests
         Assert.Contains("HiddenField_Client", Regex.Match(browser.Html, "function ReceiveServerData.*?\n}", RegexOptions.Singleline).Value);
     }
 
-    [Fact]
-    public void SpotContractCheckAsksBeforeRegenerating()
+    [Theory]
+    [InlineData("rdbClientALL", "rdbInstrumentALL", "1111")]
+    [InlineData("rdbClientSelected", "rdbInstrumentALL", "1101")]
+    [InlineData("rdbClientALL", "rdbInstrumentSelected", "1011")]
+    [InlineData("rdbClientSelected", "rdbInstrumentSelected", "1001")]
+    public void SpotContractCheckProcessesNewTradesAndAsksBeforeRegenerating(string clients, string instruments, string chosen)
     {
-        Trade(60921, "P92", 1, "2026693N", "2026-06-02", "C1", "10");
-        Trade(60922, "P92", 1, "2026693N", "2026-06-03", "C2", "12");
-        var browser = Page("TRADEPROCESSINGSPOT.aspx", "693", "P92", "2026693N");
-        browser.Post("btngenerate", With(June, "ddlaction", "1"), button: true);
-        Assert.Contains("ALERTSTATUS('16','0');", browser.Html);
-        site.Exec("insert into Config_SpotBrokerage values ('P92', 'C1'), ('P92', 'C2')");
-        browser.Post("btngenerate", With(June, "ddlaction", "0"), button: true);
-        Assert.Contains("ALERTSTATUS(1,0);", browser.Html);
-        browser.Post("btngenerate", With(June, "ddlaction", "1"), button: true);
-        Assert.Contains("confirmmessage();", browser.Html);
-        site.Exec("update Trans_COMCustomerTrades set COMCustomerTrades_CONTRACTNOTENUMBER = 'OLD' where COMCustomerTrades_Companyid = 'P92'");
-        browser.Post("btnregenerate", June, button: true);
+        string company = "P9" + chosen;
+        Trade(int.Parse("6" + chosen) * 10 + 1, company, 1, "2026693N", "2026-06-02", "C1", "10");
+        Trade(int.Parse("6" + chosen) * 10 + 2, company, 1, "2026693N", "2026-06-03", "C2", "12");
+        Trade(int.Parse("6" + chosen) * 10 + 3, company, 1, "2026693N", "2026-06-04", "C3", "10");
+        Trade(int.Parse("6" + chosen) * 10 + 4, company, 1, "2026693N", "2026-06-05", "C2", "10");
+        site.Exec("insert into Config_SpotBrokerage values (@p0, 'C1'), (@p0, 'C2'), (@p0, 'C3')", company);
+        var choice = new Dictionary<string, string>(June) { ["Client"] = clients, ["Instrument"] = instruments, ["HiddenField_Client"] = "'C1','C2'", ["HiddenField_Scrip"] = "10" };
+        string[] notes = { "CN-C1-20260602", "CN-C2-20260603", "CN-C3-20260604", "CN-C2-20260605" };
+        string[] Expected(string other) => notes.Select((note, i) => chosen[i] == '1' ? note : other).ToArray();
+        var browser = Page("TRADEPROCESSINGSPOT.aspx", "69" + chosen, company, "2026693N");
+        browser.Post("btngenerate", With(choice, "ddlaction", "1"), button: true);
         Assert.Contains("ALERTSTATUS('17','0');", browser.Html);
-        Assert.Equal(new[] { "CN-C1-20260602", "CN-C2-20260603" }, Contracts("P92"));
+        Assert.Equal(Expected("-"), Contracts(company));
+        browser.Post("btngenerate", With(choice, "ddlaction", "1"), button: true);
+        Assert.Contains("confirmmessage();", browser.Html);
+        site.Exec("update Trans_COMCustomerTrades set COMCustomerTrades_CONTRACTNOTENUMBER = 'OLD' where COMCustomerTrades_Companyid = @p0", company);
+        browser.Post("btnregenerate", choice, button: true);
+        Assert.Contains("ALERTSTATUS('17','0');", browser.Html);
+        Assert.Equal(Expected("OLD"), Contracts(company));
     }
 
     Browser TradeView(string user, string extra)
