@@ -110,7 +110,7 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
 
 
                         InputValue[0] = Session["userid"].ToString();
-                        InputValue[1] = Session["userid"].ToString();
+                        InputValue[1] = test11;
                         InputValue[2] = filepaths.ToString().Trim();
                         SQLProcedures.SelectProcedureArr("[IMPORT_BSECADETAIL]", InputName, InputType, InputValue);
 

@@ -102,7 +102,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
 
                     string filePath = (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"].ToString() + "bhav.csv");
 
-                    DataSet ds = getData(fullFileName, Date);
+                    DataSet ds = getData(sourcePath, Date);
 
                     if (ds.Tables.Count > 0)
                     {

@@ -20,10 +20,11 @@ public class ImportTests
     [Fact]
     public void BseCorporateActionsAreImportedAndBothCopiesDeleted()
     {
-        var browser = Page("BSECADetail.aspx", user: "31");
+        var browser = new Browser(site).SignIn(user: "41", segment: "4");
+        browser.Get("management/BSECADetail.aspx");
         browser.Post("BtnSave", button: true, files: ("OFDSelectFile", "bseca.csv", "Code,Company,Purpose,ExDate,RecordDate\n500001,ABC Ltd,Dividend,01-12-2026,02-12-2026\n500002,XYZ Ltd,Bonus,03-12-2026,04-12-2026\n"));
         Assert.Contains("File :  bseca.csv  Successfully Uploaded !", browser.Html);
-        Assert.Equal(2, site.Rows("select * from Trans_BSECADetail where ModifyUser = 31").Count);
+        Assert.Equal(new[] { "4", "4" }, site.Rows("select ExcSegmt from Trans_BSECADetail where ModifyUser = 41").Select(r => r[0]));
         Assert.False(File.Exists(site.SqlFiles + "bseca.csv"));
         Assert.False(File.Exists(Path.Combine(site.SiteDir, "Uploads", "bseca.csv")));
     }
@@ -45,6 +46,8 @@ public class ImportTests
         browser.Post("BtnSave", new Dictionary<string, string> { ["ddlFileList"] = "1" }, button: true, files: ("NCDEXSelectFile", "bhav14_12_2026.csv", "Symbol,Expiry,Close\nGUARSEED,20-12-2026,5120.50\nCHANA,20-12-2026,4410\n"));
         Assert.Contains("alert('Your CSV File Import Successfully')", browser.Html);
         Assert.Equal(new[] { "GUARSEED", "9" }, site.Rows("select Symbol, ExchangeSegmentID from Trans_NCDEXClosingRates where ModifyUser = 33 order by Symbol desc")[0]);
+        browser.Post("BtnSave", new Dictionary<string, string> { ["ddlFileList"] = "1" }, button: true, files: ("NCDEXSelectFile", "bhav15_12_2026.csv", "Symbol,Expiry,Close\n"));
+        Assert.DoesNotContain("Import Successfully", browser.Html);
     }
 
     [Fact]

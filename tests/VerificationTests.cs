@@ -96,6 +96,8 @@ public class VerificationTests
         site.Exec("insert into MASTER_CDSLCLIENTS values ('1201090017310001', '17')");
         site.Exec("insert into Master_cdslMarketTypes values ('17', '11', 'Normal 17'), ('17', '12', 'T2T 17'), ('18', '21', 'Normal 18')");
         Slip("CDSL", "07-03-2025", "S1731", "17310001", "12010900", "11", "Market(N)", exchange: "17", counter: "1100110000000009", marketTo: "11");
+        Slip("CDSL", "07-03-2025", "S1732", "17310001", "12010900", "13", "On-Market", exchange: "17", counter: "", marketTo: "11");
+        site.Exec("update Trans_OfflineBatchImport set CMID = '12017300', ClearingHouseID = '11' where SlipNumber = 'S1732'");
         var browser = Open("1731", "07-03-2025", dp: null);
         Grid(browser, "STARTEDIT|0");
         Assert.Equal("11", browser.Fields()["GvMatchedRecord$ef$ComboTranType"]);
@@ -109,6 +111,11 @@ public class VerificationTests
         Assert.Contains("OnEditUpdate()", browser.Html);
         Assert.Equal(new[] { "12", "2025111", "1100110000000077", "17", "Reject", "5", "Wrong slip" },
             site.Rows("select OtherMarketType, SettlementTo, CounterClientID, Exchange, AcceptReject, RejectedUser, RejectReason from Trans_OfflineBatchImport where SlipNumber = 'S1731'")[0]);
+        Grid(browser, "STARTEDIT|1");
+        Assert.Equal(new[] { "13", "12017300[]", "11" }, new[] { "ComboTranType", "txtcmbpid", "txtCHID" }.Select(f => browser.Fields()["GvMatchedRecord$ef$" + f]));
+        Grid(browser, "UPDATEEDIT", new Dictionary<string, string> { ["GvMatchedRecord$ef$txtcmbpid"] = "12017301[CM One]", ["GvMatchedRecord$ef$txtCHID"] = "12" });
+        Assert.Contains("OnEditUpdate()", browser.Html);
+        Assert.Equal(new[] { "", "12017301", "12", "Accept" }, site.Rows("select CMBPID, CMID, ClearingHouseID, AcceptReject from Trans_OfflineBatchImport where SlipNumber = 'S1732'")[0]);
     }
 
     [Fact]

@@ -70,7 +70,7 @@ window.onload = function () { if (!GvMatchedRecord.IsEditing()) { Hidden('hdnoth
 <td>Settlement from</td><td><asp:TextBox ID="txtsettfrm" runat="server" Text='<%# Eval("SettlementFrom") %>' /></td></tr>
 <tr><td>DP id</td><td><asp:TextBox ID="txtdpid" runat="server" Text='<%# Eval("OtherDPID") %>' /></td>
 <td>Client id</td><td><asp:TextBox ID="txtclientid" runat="server" Text='<%# Eval("OtherBenID") %>' /></td></tr>
-<tr><td>CM BP id</td><td><asp:TextBox ID="txtcmbpid" runat="server" Text='<%# Eval("CMBPID") %>' /></td>
+<tr><td>CM BP id</td><td><asp:TextBox ID="txtcmbpid" runat="server" Text='<%# Eval("CMBPID").ToString() == "" && Eval("CMID").ToString() != "" ? Eval("CMID") + "[]" : Eval("CMBPID") %>' /></td>
 <td>CC/CM id</td><td><dxe:ASPxTextBox ID="txtCCCMID" runat="server" Text='<%# Eval("Exchange") %>' /></td></tr>
 <tr><td>Exchange</td><td><dxe:ASPxTextBox ID="txtExchange" runat="server" Text='<%# Eval("Exchange") %>' /></td>
 <td>Clearing house</td><td><dxe:ASPxTextBox ID="txtCHID" runat="server" Text='<%# Eval("ClearingHouseID") %>' /></td></tr>

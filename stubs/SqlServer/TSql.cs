@@ -19,8 +19,9 @@ public static class TSql
     };
 
     static readonly Regex PlusBefore = new(@"\+(?=\s*$)"), PlusAfter = new(@"^(\s*)\+");   // 'a' + b, b + 'a'
-    // '12/14/2026 00:00:00' (a DateTime as invariant text, as SQL Server reads it next to a datetime) -> '2026-12-14 00:00:00'
-    static readonly Regex UsDate = new(@"^'(\d\d)/(\d\d)/(\d{4}) (\d\d):(\d\d):(\d\d)'$");
+    // '12/14/2026 00:00:00' or '9/1/2026 12:00:00 AM' (a DateTime as invariant or en-US text, as SQL Server
+    // reads it next to a datetime) -> '2026-12-14 00:00:00', '2026-09-01 00:00:00'
+    static readonly Regex UsDate = new(@"^'(\d\d?)/(\d\d?)/(\d{4}) (\d\d?):(\d\d):(\d\d)(?: ([AP]M))?'$");
     static readonly Regex NPrefix = new(@"(?<![\w@#$])[Nn]$");   // N'...' (the code ends right before a literal)
 
     public static string Rewrite(string sql)
@@ -38,11 +39,17 @@ public static class TSql
             sb.Append(code);
             if (q < 0) break;
             int end = QuoteEnd(sql, q);
-            sb.Append(UsDate.Replace(sql.Substring(q, end - q), "'$3-$1-$2 $4:$5:$6'"));
+            sb.Append(UsDate.Replace(sql.Substring(q, end - q), IsoDate));
             i = end;
         }
         sql = RewriteConvert(sb.ToString());
         return RewriteTop(sql);
+    }
+
+    static string IsoDate(Match m)
+    {
+        int hour = int.Parse(m.Groups[4].Value) % (m.Groups[7].Success ? 12 : 24) + (m.Groups[7].Value == "PM" ? 12 : 0);
+        return $"'{m.Groups[3].Value}-{int.Parse(m.Groups[1].Value):00}-{int.Parse(m.Groups[2].Value):00} {hour:00}:{m.Groups[5].Value}:{m.Groups[6].Value}'";
     }
 
     // Index just past the literal or quoted identifier starting at 'at' ('' or "" inside is an escape).
