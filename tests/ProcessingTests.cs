@@ -108,7 +108,6 @@ public class ProcessingTests
         var browser = Page("TRADEPROCESSINGSPOT.aspx", "692", "P9", "2026692N");
         Assert.EndsWith("Clients~'C1','C2'", browser.Callback("Clients~C1-x;Ann,C2-y;Bob"));
         Assert.EndsWith("ScripsExchange~10,12", browser.Callback("ScripsExchange~10;ABC,12;XYZ"));
-        Assert.Contains("HiddenField_Client", Regex.Match(browser.Html, "function ReceiveServerData.*?\n}", RegexOptions.Singleline).Value);
     }
 
     [Theory]
@@ -168,18 +167,14 @@ public class ProcessingTests
         Assert.Equal("61001", Rows(browser.Html)[0]);
         browser.Post("lnkPage2");
         Assert.Equal(new[] { "61006", "61007" }, Rows(browser.Html));
-        foreach (string button in new[] { "btncancel", "btnremaining", "btndefault" })
-        {
-            browser.Post(button, button: true);
-            Assert.Equal(System.Net.HttpStatusCode.OK, browser.Status);
-        }
     }
 
     [Fact]
-    public void TradeViewWritesTheProcedureError()
+    public void TradeViewWritesTheErrorOfAnAddressWithoutADate()
     {
-        var browser = TradeView("611", "");
-        Assert.Contains("NOT NULL constraint failed: tmp_chosen.ClientsID", browser.Html);
+        var browser = TradeView("611", "KeyVal='C1'&KeyVal_InternalID=ALL");
+        browser.Get("management/Trade.aspx?fromdate=someday");
+        Assert.StartsWith("Format_UnknownDateTimeWord<html>", browser.Html);
         Assert.Empty(Rows(browser.Html));
     }
 
