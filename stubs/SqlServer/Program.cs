@@ -1,7 +1,7 @@
 // Stand-in for SQL Server used by this project's tests and start script:
 // a small TDS server on 127.0.0.1 that runs the project's SQL on a SQLite file.
 // Options: --port 14330 --db FILE.sqlite --schema db/schema.sql --procedures DIR
-//          [--functions DIR] [--tables FILE] [--verbose]
+// (functions/ and tables.sql are found beside the procedures folder)
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Data.Sqlite;
@@ -13,30 +13,26 @@ public static class Program
     public static int Port = 14330;
     public static string DbPath = "backoffice.sqlite";
     public static string SchemaFile, ProceduresDir, FunctionsDir, TablesFile;
-    public static bool Verbose;
 
     public static int Main(string[] args)
     {
         for (int i = 0; i < args.Length; i++)
         {
-            string value = args[i] == "--verbose" || i + 1 >= args.Length ? null : args[++i];
+            string value = i + 1 >= args.Length ? null : args[++i];
             switch (args[i - (value == null ? 0 : 1)])
             {
                 case "--port": Port = int.Parse(value); break;
                 case "--db": DbPath = value; break;
                 case "--schema": SchemaFile = value; break;
                 case "--procedures": ProceduresDir = value; break;
-                case "--functions": FunctionsDir = value; break;
-                case "--tables": TablesFile = value; break;
-                case "--verbose": Verbose = true; break;
                 default:
-                    Console.Error.WriteLine("usage: SqlServer --port N --db FILE --schema FILE --procedures DIR [--functions DIR] [--tables FILE] [--verbose]");
+                    Console.Error.WriteLine("usage: SqlServer --port N --db FILE --schema FILE --procedures DIR");
                     return 2;
             }
         }
-        string standInDir = ProceduresDir != null ? Path.GetDirectoryName(Path.GetFullPath(ProceduresDir)) : AppContext.BaseDirectory;
-        FunctionsDir ??= Path.Combine(standInDir, "functions");
-        TablesFile ??= Path.Combine(standInDir, "tables.sql");
+        string standInDir = Path.GetDirectoryName(Path.GetFullPath(ProceduresDir));
+        FunctionsDir = Path.Combine(standInDir, "functions");
+        TablesFile = Path.Combine(standInDir, "tables.sql");
         SQLitePCL.Batteries_V2.Init();
 
         if (!File.Exists(DbPath))
@@ -53,7 +49,7 @@ public static class Program
         }
     }
 
-    // A new database runs the schema, then the stand-in's own tables; a failed one is removed again.
+    // A new database runs the schema, then the stand-in's own tables.
     static void CreateDatabase()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DbPath)));
@@ -63,9 +59,6 @@ public static class Program
                 if (file == null || !File.Exists(file)) continue;
                 string error = db.RunPlain(File.ReadAllText(file));
                 if (error == null) { Console.WriteLine($"ran {file}"); continue; }
-                db.Dispose();
-                SqliteConnection.ClearAllPools();
-                foreach (string suffix in new[] { "", "-wal", "-shm" }) File.Delete(DbPath + suffix);
                 throw new Exception($"{file}: {error}");
             }
     }

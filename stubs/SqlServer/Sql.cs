@@ -4,7 +4,6 @@
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -17,7 +16,6 @@ public class SqlEngine : IDisposable
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     static readonly Regex Blank = new(@"^(\s|;|--[^\n]*|/\*.*?\*/)*", RegexOptions.Singleline);
     static readonly Regex NoCount = new(@"^SET\s+NOCOUNT\s+(ON|OFF)\s*;?", RegexOptions.IgnoreCase);
-    static readonly Regex SetStatement = new(@"^SET\s+[^;\r\n]*", RegexOptions.IgnoreCase);
     static readonly Regex BulkInsert = new(@"^BULK\s+INSERT\s+(?<table>\S+)\s+FROM\s+@(?<param>\w+)(\s+WITH\s*\((?<options>[^)]*)\))?", RegexOptions.IgnoreCase);
     static readonly Regex XmlInsert = new(@"^XML\s+INSERT\s+(?<table>\S+)\s+FROM\s+@(?<param>\w+)", RegexOptions.IgnoreCase);
 
@@ -42,28 +40,25 @@ public class SqlEngine : IDisposable
     public string RunPlain(string sql)
     {
         var w = new TokenWriter();
-        return RunScript(sql, new Dictionary<string, object>(), w, false, false, null) ? null : lastError;
+        return RunScript(sql, new Dictionary<string, object>(), w, false, null) ? null : lastError;
     }
 
     public void RunBatch(string text, TokenWriter w)
     {
         string sql = TSql.Rewrite(text);
-        Log("batch: " + sql);
-        bool ok = RunScript(sql, new Dictionary<string, object>(), w, false, true, null);
+        bool ok = RunScript(sql, new Dictionary<string, object>(), w, false, null);
         w.Done(0xFD, (ushort)(ok ? 0 : 2), 0, 0);
     }
 
-    public bool RunRpc(string name, int procId, List<(string Name, object Value)> ps, TokenWriter w, bool last)
+    // procId 10 is sp_executesql (statement, parameter declarations, then the parameters).
+    public void RunRpc(string name, int procId, List<(string Name, object Value)> ps, TokenWriter w)
     {
         var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         string cleanName = (name ?? "").Replace("[", "").Replace("]", "").Trim();
-        if (cleanName.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase)) cleanName = cleanName.Substring(4);
         string script;
-        bool tsql;
-        if (procId == 10 || cleanName.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        if (procId == 10)
         {
-            script = TSql.Rewrite(ps.Count > 0 ? ps[0].Value as string ?? "" : "");
-            tsql = true;
+            script = TSql.Rewrite((string)ps[0].Value);
             foreach (var p in ps.Skip(2)) args[p.Name.TrimStart('@')] = p.Value;
             cleanName = null;
         }
@@ -74,18 +69,15 @@ public class SqlEngine : IDisposable
             {
                 Fail(w, $"Could not find stored procedure '{cleanName}'.", cleanName, 2812);
                 w.Done(0xFE, 2, 0, 0);
-                return false;
+                return;
             }
             script = File.ReadAllText(file);
-            tsql = false;
             DropTempTables();
             foreach (var p in ps) args[p.Name.TrimStart('@')] = p.Value;
         }
-        Log($"rpc {cleanName ?? "sp_executesql: " + script} [{string.Join(", ", args.Select(a => a.Key + "=" + a.Value))}]");
-        bool ok = RunScript(script, args, w, true, tsql, cleanName);
+        bool ok = RunScript(script, args, w, true, cleanName);
         if (ok) w.ReturnStatus(0);
-        w.Done(0xFE, (ushort)((ok ? 0 : 2) | (last ? 0 : 1)), 0, 0);
-        return ok;
+        w.Done(0xFE, (ushort)(ok ? 0 : 2), 0, 0);
     }
 
     // Temp tables last for one procedure call, as #tables do in SQL Server.
@@ -117,7 +109,7 @@ public class SqlEngine : IDisposable
 
     // Runs statement after statement; writes a result set per statement with columns and a DONE
     // (DONEINPROC in an RPC) per statement; on error writes ERROR and returns false.
-    bool RunScript(string sql, Dictionary<string, object> args, TokenWriter w, bool inProc, bool tsql, string procName)
+    bool RunScript(string sql, Dictionary<string, object> args, TokenWriter w, bool inProc, string procName)
     {
         byte doneToken = (byte)(inProc ? 0xFF : 0xFD);
         string rest = sql;
@@ -128,7 +120,6 @@ public class SqlEngine : IDisposable
             if (rest.Length == 0) return true;
             Match m;
             if ((m = NoCount.Match(rest)).Success) { counted = (byte)(m.Groups[1].Value.ToUpperInvariant() == "ON" ? 0x01 : 0x11); rest = rest.Substring(m.Length); continue; }
-            if (tsql && (m = SetStatement.Match(rest)).Success) { rest = rest.Substring(m.Length); continue; }
             bool bulk = (m = BulkInsert.Match(rest)).Success;
             if (bulk || (m = XmlInsert.Match(rest)).Success)
             {
@@ -197,9 +188,7 @@ public class SqlEngine : IDisposable
             switch (v)
             {
                 case long l: raw.sqlite3_bind_int64(stmt, i, l); break;
-                case double d: raw.sqlite3_bind_double(stmt, i, d); break;
                 case string s: raw.sqlite3_bind_text(stmt, i, s); break;
-                case byte[] b: raw.sqlite3_bind_blob(stmt, i, b); break;
                 default: raw.sqlite3_bind_null(stmt, i); break;
             }
         }
@@ -215,18 +204,16 @@ public class SqlEngine : IDisposable
         {
             string d = (declared[i] ?? "").ToUpperInvariant();
             var values = rows.Select(r => r[i]).Where(v => v != null).ToList();
-            bool fitsInt = values.All(v => ToDouble(v) is null or (>= int.MinValue and <= int.MaxValue));
-            if (d.Contains("INT")) kinds[i] = fitsInt && !d.Contains("BIGINT") ? ColumnKind.Int : ColumnKind.BigInt;
-            else if (d.Contains("BIT") || d.Contains("BOOL")) kinds[i] = ColumnKind.Bit;
-            else if (d.Contains("DEC") || d.Contains("NUMERIC") || d.Contains("MONEY"))
+            if (d.Contains("INT")) kinds[i] = ColumnKind.Int;
+            else if (d.Contains("BIT")) kinds[i] = ColumnKind.Bit;
+            else if (d.Contains("DEC"))
             {
                 kinds[i] = ColumnKind.Decimal;
                 Match s = Regex.Match(d, @",\s*(\d+)\s*\)");
                 scales[i] = s.Success ? int.Parse(s.Groups[1].Value) : 4;
             }
-            else if (d.Contains("FLOA") || d.Contains("REAL") || d.Contains("DOUB")) kinds[i] = ColumnKind.Float;
-            else if (d.Contains("DATE") || d.Contains("TIME")) kinds[i] = ColumnKind.DateTime;
-            else if (d == "" && values.Count > 0 && values.All(v => v is long)) kinds[i] = fitsInt ? ColumnKind.Int : ColumnKind.BigInt;
+            else if (d.Contains("DATE")) kinds[i] = ColumnKind.DateTime;
+            else if (d == "" && values.Count > 0 && values.All(v => v is long)) kinds[i] = ColumnKind.Int;
             else if (d == "" && values.Count > 0 && values.All(v => v is long or double)) kinds[i] = ColumnKind.Float;
             else kinds[i] = ColumnKind.Text;
         }
@@ -245,12 +232,12 @@ public class SqlEngine : IDisposable
 
     static object Convert(ColumnKind kind, object v) => kind switch
     {
-        ColumnKind.Int or ColumnKind.BigInt => v is long ? v : ToDouble(v) is double d ? (long)d : null,
+        ColumnKind.Int => v is long ? v : ToDouble(v) is double d ? (long)d : null,
         ColumnKind.Float => ToDouble(v),
-        ColumnKind.Bit => v is string b && bool.TryParse(b, out bool flag) ? flag : ToDouble(v) is double x ? x != 0 : null,
+        ColumnKind.Bit => ToDouble(v) is double x ? x != 0 : null,
         ColumnKind.Decimal => ToDouble(v) is double y && Math.Abs(y) < 1e20 ? Math.Round((decimal)y, 10) : null,
         ColumnKind.DateTime => v is string t && DateTime.TryParse(t, Inv, DateTimeStyles.None, out DateTime dt) ? dt : null,
-        _ => v is byte[] bytes ? System.Convert.ToBase64String(bytes) : System.Convert.ToString(v, Inv),
+        _ => System.Convert.ToString(v, Inv),
     };
 
     sqlite3_stmt Prepare(string sql)
@@ -274,41 +261,28 @@ public class SqlEngine : IDisposable
         if (raw.sqlite3_step(stmt) != SQLITE_DONE) throw new Exception(raw.sqlite3_errmsg(db).utf8_to_string());
     }
 
-    // All rows or none: a savepoint works inside and outside a transaction.
     long InsertRows(string table, IEnumerable<(List<string> Columns, List<string> Values)> rows)
     {
-        raw.sqlite3_exec(db, "SAVEPOINT standin_rows");
-        try
-        {
-            long count = 0;
-            foreach (var row in rows) { InsertRow(table, row.Columns, row.Values); count++; }
-            raw.sqlite3_exec(db, "RELEASE standin_rows");
-            return count;
-        }
-        catch
-        {
-            raw.sqlite3_exec(db, "ROLLBACK TO standin_rows; RELEASE standin_rows");
-            throw;
-        }
+        long count = 0;
+        foreach (var row in rows) { InsertRow(table, row.Columns, row.Values); count++; }
+        return count;
     }
 
-    // BULK INSERT table FROM @file [WITH (FIRSTROW = n, FIELDTERMINATOR = ',')]
+    // BULK INSERT table FROM @file [WITH (FIRSTROW = n)]
     long RunBulkInsert(Match m, string path)
     {
         string table = m.Groups["table"].Value, options = m.Groups["options"].Value;
         Match first = Regex.Match(options, @"FIRSTROW\s*=\s*(\d+)", RegexOptions.IgnoreCase);
-        Match term = Regex.Match(options, @"FIELDTERMINATOR\s*=\s*'([^']+)'", RegexOptions.IgnoreCase);
-        string separator = term.Success ? term.Groups[1].Value.Replace("\\t", "\t") : ",";
         List<string> columns = TableColumns(table);
         var rows = File.ReadLines(path).Skip(first.Success ? int.Parse(first.Groups[1].Value) - 1 : 0)
             .Where(line => line.Trim().Length > 0)
-            .Select(line => SplitFields(line, separator))
+            .Select(line => SplitFields(line))
             .Select(fields => (columns, columns.Select((c, i) => i < fields.Count && fields[i].Length > 0 ? fields[i] : null).ToList()));
         return InsertRows(table, rows);
     }
 
-    // Splits on the separator outside double quotes; the quotes around a field are dropped.
-    static List<string> SplitFields(string line, string separator)
+    // Splits on commas outside double quotes; the quotes around a field are dropped.
+    static List<string> SplitFields(string line)
     {
         var fields = new List<string>();
         var field = new StringBuilder();
@@ -320,11 +294,10 @@ public class SqlEngine : IDisposable
                 if (quoted && i + 1 < line.Length && line[i + 1] == '"') { field.Append('"'); i++; }
                 else quoted = !quoted;
             }
-            else if (!quoted && string.CompareOrdinal(line, i, separator, 0, separator.Length) == 0)
+            else if (!quoted && line[i] == ',')
             {
                 fields.Add(field.ToString());
                 field.Clear();
-                i += separator.Length - 1;
             }
             else field.Append(line[i]);
         }
@@ -338,19 +311,18 @@ public class SqlEngine : IDisposable
     {
         if (!xml.TrimStart().StartsWith("<")) return 0;   // no document (a mode that does not use it passes e.g. 'NA')
         List<string> columns = TableColumns(table);
-        XNamespace schema = "http://www.w3.org/2001/XMLSchema";
         var rows = new List<(List<string>, List<string>)>();
         foreach (XElement row in XDocument.Parse(xml).Descendants())
         {
-            if (row.Name.Namespace == schema || !row.HasElements || row.Elements().Any(c => c.HasElements)) continue;
+            if (!row.HasElements || row.Elements().Any(c => c.HasElements)) continue;
             var names = new List<string>();
             var values = new List<string>();
             foreach (XElement cell in row.Elements())
             {
-                string column = columns.FirstOrDefault(c => c.Equals(XmlConvert.DecodeName(cell.Name.LocalName), StringComparison.OrdinalIgnoreCase));
-                if (column == null || names.Contains(column)) continue;
+                string column = columns.FirstOrDefault(c => c.Equals(cell.Name.LocalName, StringComparison.OrdinalIgnoreCase));
+                if (column == null) continue;
                 names.Add(column);
-                values.Add(Regex.Replace(cell.Value, @"^(\d{4}-\d\d-\d\d)T(\d\d:\d\d:\d\d)(\.\d+)?([+-]\d\d:\d\d|Z)?$", "$1 $2"));
+                values.Add(cell.Value);
             }
             if (names.Count > 0) rows.Add((names, values));
         }
@@ -372,12 +344,6 @@ public class SqlEngine : IDisposable
         raw.SQLITE_INTEGER => raw.sqlite3_column_int64(stmt, i),
         raw.SQLITE_FLOAT => raw.sqlite3_column_double(stmt, i),
         raw.SQLITE_TEXT => raw.sqlite3_column_text(stmt, i).utf8_to_string(),
-        raw.SQLITE_BLOB => raw.sqlite3_column_blob(stmt, i).ToArray(),
         _ => null,
     };
-
-    static void Log(string message)
-    {
-        if (Program.Verbose) Console.WriteLine(message);
-    }
 }

@@ -107,38 +107,31 @@ public class TdsSession
         Send(w.ToArray());
     }
 
-    void RunRpcs(byte[] d)
+    // One RPC call per message: a procedure by name, or sp_executesql by its id.
+    void RunRpc(byte[] d)
     {
         var r = new PacketReader(d);
         r.Pos = (int)r.U32();   // skip ALL_HEADERS
-        var calls = new List<(string Name, int ProcId, List<(string, object)> Params)>();
+        int nameLength = r.U16();
+        string name = null;
+        int procId = 0;
+        if (nameLength == 0xFFFF) procId = r.U16(); else name = r.Chars(nameLength);
+        r.U16();   // option flags
+        var ps = new List<(string, object)>();
         while (r.Pos < d.Length)
         {
-            int nameLength = r.U16();
-            string name = null;
-            int procId = 0;
-            if (nameLength == 0xFFFF) procId = r.U16(); else name = r.Chars(nameLength);
-            r.U16();   // option flags
-            var ps = new List<(string, object)>();
-            while (r.Pos < d.Length && d[r.Pos] != 0xFF && d[r.Pos] != 0xFE && d[r.Pos] != 0x80)
-            {
-                string paramName = r.Chars(r.U8());
-                r.U8();   // status flags (output, default)
-                ps.Add((paramName, ReadValue(r)));
-            }
-            r.Pos++;   // batch separator, if any
-            calls.Add((name, procId, ps));
+            string paramName = r.Chars(r.U8());
+            r.U8();   // status flags (output, default)
+            ps.Add((paramName, ReadValue(r)));
         }
         var w = new TokenWriter();
-        for (int i = 0; i < calls.Count; i++)
-            if (!engine.RunRpc(calls[i].Name, calls[i].ProcId, calls[i].Params, w, i == calls.Count - 1))
-                break;
+        engine.RunRpc(name, procId, ps, w);
         Send(w.ToArray());
     }
 
     void Rpc(byte[] d)
     {
-        try { RunRpcs(d); }
+        try { RunRpc(d); }
         catch (NotSupportedException e)
         {
             Console.Error.WriteLine(e.Message);
@@ -149,53 +142,26 @@ public class TdsSession
         }
     }
 
-    // Reads one RPC parameter (TYPE_INFO then value); returns long, double, string, byte[] or null.
+    // Reads one RPC parameter (TYPE_INFO then value): the types the pages send (int, datetime,
+    // nvarchar, varchar, their (max) forms); returns long, string or null.
     static object ReadValue(PacketReader r)
     {
         byte type = r.U8();
         int len;
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6F:                    // INTN, BITN, FLTN, DATETIMN
+            case 0x26: case 0x6F:                                          // INTN, DATETIMN
                 r.U8();
                 len = r.U8();
                 if (len == 0) return null;
                 byte[] b = r.Bytes(len);
-                if (type == 0x6D) return len == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
                 if (type == 0x6F) return DateText(b);
-                return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b) : len == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
-            case 0x6A: case 0x6C:                                          // DECIMALN, NUMERICN
-                r.U8(); r.U8();
-                int scale = r.U8();
-                len = r.U8();
-                if (len == 0) return null;
-                bool positive = r.U8() == 1;
-                byte[] m = r.Bytes(len - 1);
-                Array.Resize(ref m, 16);
-                return (double)new decimal(BitConverter.ToInt32(m, 0), BitConverter.ToInt32(m, 4), BitConverter.ToInt32(m, 8), !positive, (byte)scale);
-            case 0x28: case 0x2A:                                          // DATEN, DATETIME2N
-                int timeScale = type == 0x2A ? r.U8() : 0;
-                len = r.U8();
-                if (len == 0) return null;
-                byte[] t = r.Bytes(len);
-                long units = 0;
-                for (int i = len - 4; i >= 0; i--) units = units * 256 + t[i];
-                int days = t[len - 3] | (t[len - 2] << 8) | (t[len - 1] << 16);
-                return new DateTime(1, 1, 1).AddDays(days).AddTicks(units * (long)Math.Pow(10, 7 - timeScale)).ToString("yyyy-MM-dd HH:mm:ss");
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:   // (n)varchar, (n)char, varbinary, binary
+                return (long)BitConverter.ToInt32(b);
+            case 0xE7: case 0xA7:                                          // nvarchar, varchar
                 int max = r.U16();
-                if (type != 0xA5 && type != 0xAD) r.Bytes(5);              // collation
+                r.Bytes(5);                                                // collation
                 byte[] raw = max == 0xFFFF ? r.Plp() : ShortValue(r);
-                return raw == null ? null : Decode(type, raw);
-            case 0x63: case 0x23: case 0x22:                               // ntext, text, image
-                r.U32();
-                if (type != 0x22) r.Bytes(5);
-                uint longLen = r.U32();
-                return longLen == 0xFFFFFFFF ? null : Decode(type, r.Bytes((int)longLen));
-            case 0xF1:                                                     // xml
-                if (r.U8() == 1) { r.Chars(r.U8()); r.Chars(r.U8()); r.Chars(r.U16()); }
-                byte[] xml = r.Plp();
-                return xml == null ? null : Encoding.Unicode.GetString(xml);
+                return raw == null ? null : type == 0xE7 ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
             default:
                 throw new NotSupportedException($"RPC parameter type 0x{type:X2} is not supported by the stand-in");
         }
@@ -206,13 +172,6 @@ public class TdsSession
         int len = r.U16();
         return len == 0xFFFF ? null : r.Bytes(len);
     }
-
-    static object Decode(byte type, byte[] raw) => type switch
-    {
-        0xE7 or 0xEF or 0x63 => Encoding.Unicode.GetString(raw),
-        0xA5 or 0xAD or 0x22 => raw,
-        _ => Encoding.Latin1.GetString(raw),
-    };
 
     static string DateText(byte[] b)
     {
@@ -245,7 +204,7 @@ public class PacketReader
     }
 }
 
-public enum ColumnKind { Int, BigInt, Bit, Float, Decimal, DateTime, Text }
+public enum ColumnKind { Int, Bit, Float, Decimal, DateTime, Text }
 
 public class TokenWriter
 {
@@ -328,7 +287,6 @@ public class TokenWriter
             switch (kinds[i])
             {
                 case ColumnKind.Int: w.Write((byte)0x26); w.Write((byte)4); break;
-                case ColumnKind.BigInt: w.Write((byte)0x26); w.Write((byte)8); break;
                 case ColumnKind.Bit: w.Write((byte)0x68); w.Write((byte)1); break;
                 case ColumnKind.Float: w.Write((byte)0x6D); w.Write((byte)8); break;
                 case ColumnKind.Decimal: w.Write((byte)0x6A); w.Write((byte)17); w.Write((byte)38); w.Write((byte)scales[i]); break;
@@ -360,7 +318,6 @@ public class TokenWriter
             switch (kinds[i])
             {
                 case ColumnKind.Int: w.Write((byte)4); w.Write((int)(long)v); break;
-                case ColumnKind.BigInt: w.Write((byte)8); w.Write((long)v); break;
                 case ColumnKind.Bit: w.Write((byte)1); w.Write((byte)((bool)v ? 1 : 0)); break;
                 case ColumnKind.Float: w.Write((byte)8); w.Write((double)v); break;
                 case ColumnKind.Decimal:
