@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Data;
 using System.Globalization;
 using System.Web;
 using System.Web.UI;
@@ -29,7 +28,6 @@ namespace DevExpress.Web.ASPxEditors
     public class ListEditItemCollection : Collection<ListEditItem>
     {
         internal Action Before, After;
-        public ListEditItem Add(string text, object value) { var i = new ListEditItem(text, value); Add(i); return i; }
         internal int Find(string s, bool text)
         {
             for (int i = 0; i < Count; i++) if ((text ? this[i].Text ?? "" : ListEditItem.Key(this[i].Value)) == s) return i;
@@ -37,8 +35,6 @@ namespace DevExpress.Web.ASPxEditors
         }
         void Do(Action a) { if (Before != null) Before(); a(); if (After != null) After(); }
         protected override void InsertItem(int i, ListEditItem x) { base.InsertItem(i, x); if (After != null) After(); }
-        protected override void SetItem(int i, ListEditItem x) { Do(() => base.SetItem(i, x)); }
-        protected override void RemoveItem(int i) { Do(() => base.RemoveItem(i)); }
         protected override void ClearItems() { Do(() => base.ClearItems()); }
     }
 
@@ -46,7 +42,6 @@ namespace DevExpress.Web.ASPxEditors
     {
         public string Name { get; set; }
         public string FieldName { get; set; }
-        public string Caption { get; set; }
         public Unit Width { get; set; }
     }
     public class ListBoxColumnCollection : Collection<ListBoxColumn> { }
@@ -76,7 +71,7 @@ namespace DevExpress.Web.ASPxEditors
         public string ClientInstanceName { get; set; }
         public string TextField { get; set; }
         public string ValueField { get; set; }
-        /// <summary>A type name such as System.Int32; Value is converted to it.</summary>
+        /// <summary>Set in the markup (always System.String); Value gives the item's value as it is.</summary>
         public string ValueType { get; set; }
         public bool AutoPostBack { get; set; }
         public bool ReadOnly { get; set; }
@@ -99,19 +94,11 @@ namespace DevExpress.Web.ASPxEditors
         public ListEditItem SelectedItem
         {
             get { int i = SelectedIndex; return i >= 0 ? items[i] : null; }
-            set { SelectedIndex = value == null ? -1 : items.IndexOf(value); }
         }
 
         public object Value
         {
-            get
-            {
-                var s = SelectedItem;
-                object v = s != null ? s.Value : pv;
-                Type t = string.IsNullOrEmpty(ValueType) ? null : Type.GetType(ValueType, false);
-                if (v != null && t != null) try { v = Convert.ChangeType(v, t, CultureInfo.InvariantCulture); } catch (Exception) { }
-                return v;
-            }
+            get { var s = SelectedItem; return s != null ? s.Value : pv; }
             set { Select(value == null || value is DBNull ? null : ListEditItem.Key(value), null); }
         }
 
@@ -131,17 +118,11 @@ namespace DevExpress.Web.ASPxEditors
             string tf = Columns.Count > 0 ? Columns[0].FieldName : TextField;
             foreach (object o in data ?? new object[0])
             {
-                object t = Field(o, tf), v = string.IsNullOrEmpty(ValueField) ? t : Field(o, ValueField);
+                object t = DataBinder.GetPropertyValue(o, tf), v = DataBinder.GetPropertyValue(o, ValueField);
                 items.Add(new ListEditItem(Convert.ToString(t), v is DBNull ? null : v));
             }
             loading = false;
             Resolve();
-        }
-
-        static object Field(object o, string f)
-        {
-            var r = o as DataRowView;
-            return !string.IsNullOrEmpty(f) ? DataBinder.GetPropertyValue(o, f) : r != null ? r[0] : o;
         }
 
         protected override object SaveViewState()
@@ -210,28 +191,19 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter w)
         {
             base.Render(w);
-            SIClient.Write(w, this, ClientInstanceName, "cb", JSProperties, ClientSideEvents, callback, null);
+            SIClient.Write(w, this, ClientInstanceName, JSProperties, ClientSideEvents, callback);
         }
     }
 
-    [ParseChildren(true), PersistChildren(false), ControlBuilder(typeof(ControlBuilder))]
-    public class ASPxTextBox : TextBox
-    {
-        public ASPxTextBox() { ClientSideEvents = new ClientSideEvents(); }
-        public string ClientInstanceName { get; set; }
-        [PersistenceMode(PersistenceMode.InnerProperty)] public ClientSideEvents ClientSideEvents { get; set; }
-        internal virtual string Kind { get { return "tb"; } }
-        internal virtual string Format { get { return null; } }
-        protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); SIClient.Prepare(this); }
-        protected override void Render(HtmlTextWriter w) { base.Render(w); SIClient.Write(w, this, ClientInstanceName, Kind, null, ClientSideEvents, false, Format); }
-    }
+    /// <summary>A TextBox; no script uses it on the client, so it has no client object.</summary>
+    public class ASPxTextBox : TextBox { }
 
     /// <summary>A text box holding a date written in EditFormatString (default dd-MM-yyyy).</summary>
     public class ASPxDateEdit : ASPxTextBox
     {
         public string EditFormatString { get { return (string)ViewState["f"] ?? "dd-MM-yyyy"; } set { ViewState["f"] = value; } }
-        public DateTime MinDate { get { return (DateTime?)ViewState["mn"] ?? DateTime.MinValue; } set { ViewState["mn"] = value; } }
-        public DateTime MaxDate { get { return (DateTime?)ViewState["mx"] ?? DateTime.MaxValue; } set { ViewState["mx"] = value; } }
+        public DateTime MinDate { get; set; }
+        public DateTime MaxDate { get; set; }
         public event EventHandler ValueChanged;
 
         /// <summary>A DateTime, or null when empty; a string set here is parsed.</summary>
@@ -255,8 +227,6 @@ namespace DevExpress.Web.ASPxEditors
             set { Value = value; }
         }
 
-        internal override string Kind { get { return "de"; } }
-        internal override string Format { get { return EditFormatString; } }
         protected override void OnTextChanged(EventArgs e) { base.OnTextChanged(e); if (ValueChanged != null) ValueChanged(this, e); }
     }
 
@@ -266,17 +236,14 @@ namespace DevExpress.Web.ASPxEditors
     {
         public ASPxButton() { AutoPostBack = true; ClientSideEvents = new ClientSideEvents(); }
         public bool AutoPostBack { get; set; }
-        public string ClientInstanceName { get; set; }
         [PersistenceMode(PersistenceMode.InnerProperty)] public ClientSideEvents ClientSideEvents { get; set; }
         protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); SIClient.Prepare(this); }
         protected override void Render(HtmlTextWriter w)
         {
-            string o = OnClientClick;
-            OnClientClick = "var e=SI.fire(" + SIClient.Js(SIClient.Name(this, ClientInstanceName)) + ",'Click',{processOnServer:"
-                + (AutoPostBack ? "true" : "false") + "});if(!e.processOnServer)return false;" + o;
+            OnClientClick = "var e=SI.fire(" + SIClient.Js(ClientID) + ",'Click',{processOnServer:"
+                + (AutoPostBack ? "true" : "false") + "});if(!e.processOnServer)return false;";
             base.Render(w);
-            OnClientClick = o;
-            SIClient.Write(w, this, ClientInstanceName, "bt", null, ClientSideEvents, false, null);
+            SIClient.Write(w, this, null, null, ClientSideEvents, false);
         }
     }
 
@@ -285,17 +252,15 @@ namespace DevExpress.Web.ASPxEditors
     public class ASPxRadioButtonList : RadioButtonList
     {
         public ASPxRadioButtonList() { ClientSideEvents = new ClientSideEvents(); }
-        public string ClientInstanceName { get; set; }
         [PersistenceMode(PersistenceMode.InnerProperty)] public ClientSideEvents ClientSideEvents { get; set; }
 
         /// <summary>The selected item's value, or null (a string, so == compares text).</summary>
         public string Value
         {
             get { return SelectedIndex < 0 ? null : SelectedValue; }
-            set { if (value == null || (Items.Count > 0 && Items.FindByValue(value) == null)) ClearSelection(); else SelectedValue = value; }
         }
 
         protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); SIClient.Prepare(this); }
-        protected override void Render(HtmlTextWriter w) { base.Render(w); SIClient.Write(w, this, ClientInstanceName, "rb", null, ClientSideEvents, false, null); }
+        protected override void Render(HtmlTextWriter w) { base.Render(w); SIClient.Write(w, this, null, null, ClientSideEvents, false); }
     }
 }

@@ -50,11 +50,11 @@ namespace StandIns
             return Encoding.ASCII.GetBytes(b.ToString());
         }
 
-        internal static void Send(HttpResponse r, byte[] data, string type, string file, bool attach)
+        internal static void Send(HttpResponse r, byte[] data, string type, string file)
         {
             r.Clear();
             r.ContentType = type;
-            r.AddHeader("Content-Disposition", (attach ? "attachment" : "inline") + "; filename=\"" + file + "\"");
+            r.AddHeader("Content-Disposition", "attachment; filename=\"" + file + "\"");
             r.BinaryWrite(data);
             r.End();
         }
@@ -75,20 +75,16 @@ namespace DevExpress.Web.ASPxGridView
             return ((ASPxGridView)g).ExportRows();
         }
 
-        void Send(string fileName, string ext, string type, string body) { Send(fileName, ext, type, Encoding.UTF8.GetBytes(body)); }
+        void Send(string ext, string type, string body) { Send(ext, type, Encoding.UTF8.GetBytes(body)); }
 
-        void Send(string fileName, string ext, string type, byte[] body)
+        void Send(string ext, string type, byte[] body) { StandIns.Download.Send(Page.Response, body, type, FileName + ext); }
+
+        public void WritePdfToResponse()
         {
-            string n = !string.IsNullOrEmpty(fileName) ? fileName : !string.IsNullOrEmpty(FileName) ? FileName : GridViewID;
-            StandIns.Download.Send(Page.Response, body, type, n + ext, true);
+            Send(".pdf", "application/pdf", StandIns.Download.Pdf(Rows().Select(r => string.Join(" | ", r))));
         }
 
-        public void WritePdfToResponse(string fileName = null)
-        {
-            Send(fileName, ".pdf", "application/pdf", StandIns.Download.Pdf(Rows().Select(r => string.Join(" | ", r))));
-        }
-
-        public void WriteXlsToResponse(string fileName = null)
+        public void WriteXlsToResponse()
         {
             var b = new StringBuilder("<html><head><meta charset=\"utf-8\"></head><body><table border=\"1\">");
             bool head = true;
@@ -99,10 +95,10 @@ namespace DevExpress.Web.ASPxGridView
                 b.Append("</tr>");
                 head = false;
             }
-            Send(fileName, ".xls", "application/vnd.ms-excel", b.Append("</table></body></html>").ToString());
+            Send(".xls", "application/vnd.ms-excel", b.Append("</table></body></html>").ToString());
         }
 
-        public void WriteRtfToResponse(string fileName = null)
+        public void WriteRtfToResponse()
         {
             var b = new StringBuilder("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Helvetica;}}\\f0\\fs18\n");
             foreach (var r in Rows())
@@ -111,22 +107,22 @@ namespace DevExpress.Web.ASPxGridView
                     b.Append(c == '\\' || c == '{' || c == '}' ? "\\" + c : c == '\t' ? "\\tab " : c > 127 ? "\\u" + (short)c + "?" : c.ToString());
                 b.Append("\\par\n");
             }
-            Send(fileName, ".rtf", "application/rtf", b.Append("}").ToString());
+            Send(".rtf", "application/rtf", b.Append("}").ToString());
         }
 
-        public void WriteCsvToResponse(string fileName = null)
+        public void WriteCsvToResponse()
         {
             var b = new StringBuilder();
             foreach (var r in Rows())
                 b.Append(string.Join(",", r.Select(c => c.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0 ? c : "\"" + c.Replace("\"", "\"\"") + "\""))).Append("\r\n");
-            Send(fileName, ".csv", "text/csv", b.ToString());
+            Send(".csv", "text/csv", b.ToString());
         }
     }
 }
 
 namespace CrystalDecisions.Shared
 {
-    public enum ExportFormatType { NoFormat, CrystalReport, RichText, WordForWindows, Excel, PortableDocFormat }
+    public enum ExportFormatType { PortableDocFormat }
 }
 
 namespace CrystalDecisions.CrystalReports.Engine
@@ -140,7 +136,6 @@ namespace CrystalDecisions.CrystalReports.Engine
         public string FileName { get; private set; }
         public void Load(string filename) { FileName = filename; }
         public void SetDataSource(DataTable table) { data = table; }
-        public void SetDataSource(DataSet set) { data = set.Tables.Count > 0 ? set.Tables[0] : null; }
         public void SetDatabaseLogon(string user, string password, string server, string database, bool ignoreCase) { }
 
         public void SetParameterValue(string name, object value)
@@ -160,7 +155,7 @@ namespace CrystalDecisions.CrystalReports.Engine
                 lines.Add(string.Join(" | ", data.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
                 lines.AddRange(data.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray.Select(Convert.ToString))));
             }
-            StandIns.Download.Send(response, StandIns.Download.Pdf(lines), "application/pdf", attachmentName + ".pdf", asAttachment);
+            StandIns.Download.Send(response, StandIns.Download.Pdf(lines), "application/pdf", attachmentName + ".pdf");
         }
     }
 }

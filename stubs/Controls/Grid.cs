@@ -22,22 +22,9 @@ namespace DevExpress.Web.Data
         public readonly OrderedDictionary Keys, Values;
         public ASPxDataDeletingEventArgs(OrderedDictionary keys, OrderedDictionary values) { Keys = keys; Values = values; }
     }
-    public class ASPxDataUpdatingEventArgs : CancelEventArgs
-    {
-        public readonly OrderedDictionary Keys, OldValues, NewValues;
-        public ASPxDataUpdatingEventArgs(OrderedDictionary k, OrderedDictionary o, OrderedDictionary n) { Keys = k; OldValues = o; NewValues = n; }
-    }
-    public class ASPxDataUpdatedEventArgs : EventArgs
-    {
-        public readonly int AffectedRecords;
-        public readonly OrderedDictionary Keys, NewValues;
-        public ASPxDataUpdatedEventArgs(int affected, ASPxDataUpdatingEventArgs u) { AffectedRecords = affected; Keys = u.Keys; NewValues = u.NewValues; }
-    }
-    public class ASPxStartRowEditingEventArgs : CancelEventArgs
-    {
-        public readonly object EditingKeyValue;
-        public ASPxStartRowEditingEventArgs(object key) { EditingKeyValue = key; }
-    }
+    public class ASPxDataUpdatingEventArgs : CancelEventArgs { }
+    public class ASPxDataUpdatedEventArgs : EventArgs { }
+    public class ASPxStartRowEditingEventArgs : EventArgs { }
     public delegate void ASPxDataDeletingEventHandler(object sender, ASPxDataDeletingEventArgs e);
     public delegate void ASPxDataUpdatingEventHandler(object sender, ASPxDataUpdatingEventArgs e);
     public delegate void ASPxDataUpdatedEventHandler(object sender, ASPxDataUpdatedEventArgs e);
@@ -46,24 +33,21 @@ namespace DevExpress.Web.Data
 
 namespace DevExpress.Web.ASPxGridView
 {
-    public enum GridViewRowType { Data, EditForm }
+    public enum GridViewRowType { Data }
     public enum ColumnCommandButtonType { Edit, Delete }
 
     [ParseChildren(true)]
     public abstract class GridViewColumn
     {
-        protected GridViewColumn() { Visible = true; VisibleIndex = -2; }
         public string Caption { get; set; }
-        /// <summary>Column order; -1 hides the column, unset ones come last.</summary>
+        /// <summary>Column order.</summary>
         public int VisibleIndex { get; set; }
-        public bool Visible { get; set; }
-        public Unit Width { get; set; }
         internal virtual string Head { get { return Caption ?? ""; } }
     }
     public class GridViewDataColumn : GridViewColumn
     {
         public string FieldName { get; set; }
-        /// <summary>A .NET format: {0:dd-MM-yyyy} or N2.</summary>
+        /// <summary>A .NET format such as {0:dd-MM-yyyy}.</summary>
         public string DisplayFormatString { get; set; }
         internal override string Head { get { return Caption ?? FieldName ?? ""; } }
     }
@@ -77,16 +61,12 @@ namespace DevExpress.Web.ASPxGridView
     {
         [PersistenceMode(PersistenceMode.InnerProperty)] public GridViewCommandColumnButton EditButton { get; set; }
         [PersistenceMode(PersistenceMode.InnerProperty)] public GridViewCommandColumnButton DeleteButton { get; set; }
-        [PersistenceMode(PersistenceMode.InnerProperty)] public GridViewCommandColumnButton UpdateButton { get; set; }
-        [PersistenceMode(PersistenceMode.InnerProperty)] public GridViewCommandColumnButton CancelButton { get; set; }
         public GridViewCommandColumn()
         {
             EditButton = new GridViewCommandColumnButton(); DeleteButton = new GridViewCommandColumnButton();
-            UpdateButton = new GridViewCommandColumnButton(); CancelButton = new GridViewCommandColumnButton();
         }
     }
     public class GridViewColumnCollection : Collection<GridViewColumn> { }
-    public class GridViewTemplates { public ITemplate EditForm { get; set; } }
 
     /// <summary>The editing row's edit form (ID "ef" in the grid): the template bound to that row.</summary>
     public class GridViewEditFormTemplateContainer : Control, INamingContainer, IDataItemContainer
@@ -110,23 +90,17 @@ namespace DevExpress.Web.ASPxGridView
     }
     public class ASPxGridViewCommandButtonEventArgs : EventArgs
     {
-        public readonly ColumnCommandButtonType ButtonType;
         public readonly int VisibleIndex;
-        public bool Enabled = true, Visible = true;
-        public ASPxGridViewCommandButtonEventArgs(ColumnCommandButtonType t, int i) { ButtonType = t; VisibleIndex = i; }
+        public bool Enabled = true;
+        public ASPxGridViewCommandButtonEventArgs(int i) { VisibleIndex = i; }
     }
-    public class ASPxGridViewEditFormEventArgs : EventArgs
-    {
-        public readonly Control EditForm;
-        public ASPxGridViewEditFormEventArgs(Control f) { EditForm = f; }
-    }
+    public class ASPxGridViewEditFormEventArgs : EventArgs { }
     public class ASPxGridViewTableRowEventArgs : EventArgs
     {
         public readonly GridViewRowType RowType;
         public readonly int VisibleIndex;
         public readonly TableRow Row;
-        public readonly object KeyValue;
-        public ASPxGridViewTableRowEventArgs(GridViewRowType t, int i, TableRow r, object k) { RowType = t; VisibleIndex = i; Row = r; KeyValue = k; }
+        public ASPxGridViewTableRowEventArgs(GridViewRowType t, int i, TableRow r) { RowType = t; VisibleIndex = i; Row = r; }
     }
     public delegate void ASPxGridViewCustomCallbackEventHandler(object sender, ASPxGridViewCustomCallbackEventArgs e);
     public delegate void ASPxGridViewClientJSPropertiesEventHandler(object sender, ASPxGridViewClientJSPropertiesEventArgs e);
@@ -146,21 +120,18 @@ namespace DevExpress.Web.ASPxGridView
 
         public ASPxGridView()
         {
-            Columns = new GridViewColumnCollection(); Templates = new GridViewTemplates();
-            ClientSideEvents = new ClientSideEvents(); JSProperties = new Dictionary<string, object>();
+            Columns = new GridViewColumnCollection();
+            ClientSideEvents = new ClientSideEvents();
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty)] public GridViewColumnCollection Columns { get; private set; }
         [PersistenceMode(PersistenceMode.InnerProperty)] public ClientSideEvents ClientSideEvents { get; set; }
-        [Browsable(false)] public GridViewTemplates Templates { get; private set; }
-        /// <summary>Markup &lt;EditFormTemplate&gt;: Mono cannot compile a template inside &lt;Templates&gt;.</summary>
+        /// <summary>Markup &lt;EditFormTemplate&gt; (the vendor's Templates.EditForm): Mono cannot compile a template inside &lt;Templates&gt;.</summary>
         [Browsable(false), PersistenceMode(PersistenceMode.InnerProperty), TemplateContainer(typeof(GridViewEditFormTemplateContainer))]
-        public ITemplate EditFormTemplate { get { return Templates.EditForm; } set { Templates.EditForm = value; } }
-        [Browsable(false)] public Dictionary<string, object> JSProperties { get; private set; }
+        public ITemplate EditFormTemplate { get; set; }
         public string KeyFieldName { get; set; }
         public string ClientInstanceName { get; set; }
         public int EditingRowVisibleIndex { get { return ei; } }
-        public int VisibleRowCount { get { return dt.Rows.Count; } }
 
         public event ASPxGridViewCustomCallbackEventHandler CustomCallback;
         public event ASPxGridViewClientJSPropertiesEventHandler CustomJSProperties;
@@ -170,16 +141,15 @@ namespace DevExpress.Web.ASPxGridView
         public event ASPxDataDeletingEventHandler RowDeleting;
         public event ASPxDataUpdatingEventHandler RowUpdating;
         public event ASPxDataUpdatedEventHandler RowUpdated;
-        public event ASPxStartRowEditingEventHandler StartRowEditing, CancelRowEditing;
+        public event ASPxStartRowEditingEventHandler CancelRowEditing;
 
         public void ClearSort() { }
 
-        /// <summary>One field gives its value (DBNull when empty), several an object[]; null past the rows.</summary>
-        public object GetRowValues(int visibleIndex, params string[] fieldNames)
+        /// <summary>The field's value (DBNull when empty); null past the rows.</summary>
+        public object GetRowValues(int visibleIndex, string fieldName)
         {
             if (visibleIndex < 0 || visibleIndex >= dt.Rows.Count) return null;
-            var v = fieldNames.Select(f => dt.Columns.Contains(f) ? dt.Rows[visibleIndex][f] : null).ToArray();
-            return v.Length == 1 ? v[0] : v;
+            return dt.Columns.Contains(fieldName) ? dt.Rows[visibleIndex][fieldName] : null;
         }
 
         public Control FindEditFormTemplateControl(string id)
@@ -188,31 +158,21 @@ namespace DevExpress.Web.ASPxGridView
             return ef == null ? null : ef.FindControl(id);
         }
 
-        public void StartEdit(int visibleIndex)
-        {
-            var e = new ASPxStartRowEditingEventArgs(Key(visibleIndex));
-            if (StartRowEditing != null) StartRowEditing(this, e);
-            if (!e.Cancel) { ei = visibleIndex; BuildEditForm(); }
-        }
+        public void StartEdit(int visibleIndex) { ei = visibleIndex; BuildEditForm(); }
 
         public void CancelEdit() { ei = -1; CancelEditForm(); }
 
-        /// <summary>HtmlEditFormCreated (once per form), then RowUpdating; unless cancelled, a DataSourceID's
-        /// Update and the end of the edit. NewValues: template text controls whose ID is a field name.</summary>
+        /// <summary>HtmlEditFormCreated (once per form), then RowUpdating; unless cancelled, the end of the
+        /// edit and RowUpdated. The page writes the row itself, so there is no data source update.</summary>
         public void UpdateEdit()
         {
             if (ei < 0) return;
             RaiseEditFormCreated();
-            var e = new ASPxDataUpdatingEventArgs(Keys(ei), Values(ei), new OrderedDictionary());
-            if (ef != null) Collect(ef, e.NewValues);
+            var e = new ASPxDataUpdatingEventArgs();
             if (RowUpdating != null) RowUpdating(this, e);
             if (e.Cancel) return;
-            int n = 0;
-            var v = IsBoundUsingDataSourceID ? GetData() : null;
-            if (v != null && v.CanUpdate) v.Update(e.Keys, e.NewValues, e.OldValues, (r, x) => { n = r; return false; });
             CancelEdit();
-            if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs(n, e));
-            if (v != null) DataBind();
+            if (RowUpdated != null) RowUpdated(this, new ASPxDataUpdatedEventArgs());
         }
 
         /// <summary>RowDeleting; unless cancelled, a DataSourceID's Delete.</summary>
@@ -224,23 +184,10 @@ namespace DevExpress.Web.ASPxGridView
             if (v != null && v.CanDelete) { v.Delete(e.Keys, e.Values, (r, x) => false); DataBind(); }
         }
 
-        void Collect(Control c, OrderedDictionary nv)
-        {
-            foreach (Control x in c.Controls)
-            {
-                var t = x as ITextControl;
-                if (t != null && x.ID != null && dt.Columns.Contains(x.ID)) nv[dt.Columns[x.ID].ColumnName] = t.Text;
-                Collect(x, nv);
-            }
-        }
-
-        object Key(int i) { var k = Keys(i); return k.Count > 0 ? k[0] : null; }
-
         OrderedDictionary Keys(int i)
         {
             var d = new OrderedDictionary();
-            if (i >= 0 && i < dt.Rows.Count && !string.IsNullOrEmpty(KeyFieldName))
-                foreach (var f in KeyFieldName.Split(';')) if (dt.Columns.Contains(f)) d[f] = dt.Rows[i][f];
+            if (i >= 0 && i < dt.Rows.Count && dt.Columns.Contains(KeyFieldName)) d[KeyFieldName] = dt.Rows[i][KeyFieldName];
             return d;
         }
 
@@ -275,7 +222,7 @@ namespace DevExpress.Web.ASPxGridView
             if (ei >= dt.Rows.Count) ei = -1;
             if (ei < 0) return;
             ef = new GridViewEditFormTemplateContainer(dt.DefaultView[ei], ei) { ID = "ef", EnableViewState = false };
-            if (Templates.EditForm != null) Templates.EditForm.InstantiateIn(ef);
+            if (EditFormTemplate != null) EditFormTemplate.InstantiateIn(ef);
             Controls.Add(ef);
             ef.DataBind();
             efRaised = false;
@@ -288,7 +235,7 @@ namespace DevExpress.Web.ASPxGridView
             if (ef == null && ei >= 0) BuildEditForm();
             if (ef == null || efRaised) return;
             efRaised = true;
-            if (HtmlEditFormCreated != null) HtmlEditFormCreated(this, new ASPxGridViewEditFormEventArgs(ef));
+            if (HtmlEditFormCreated != null) HtmlEditFormCreated(this, new ASPxGridViewEditFormEventArgs());
         }
 
         protected override void OnLoad(EventArgs e) { base.OnLoad(e); if (ef == null && ei >= 0) BuildEditForm(); }
@@ -305,11 +252,9 @@ namespace DevExpress.Web.ASPxGridView
             if (cmd == "STARTEDIT") StartEdit(i);
             if (cmd == "UPDATEEDIT") UpdateEdit();
             if (cmd == "DELETEROW") DeleteRow(i);
-            if (cmd == "REFRESH" && IsBoundUsingDataSourceID) DataBind();
             if (cmd != "CANCELEDIT") return;
-            var c = new ASPxStartRowEditingEventArgs(Key(ei));
-            if (CancelRowEditing != null) CancelRowEditing(this, c);
-            if (!c.Cancel) CancelEdit();
+            if (CancelRowEditing != null) CancelRowEditing(this, new ASPxStartRowEditingEventArgs());
+            CancelEdit();
         }
 
         protected override object SaveViewState()
@@ -328,18 +273,13 @@ namespace DevExpress.Web.ASPxGridView
             ei = (int)a[3];
         }
 
-        List<GridViewColumn> Shown()
-        {
-            var cs = Columns.Count > 0 ? (IEnumerable<GridViewColumn>)Columns : dt.Columns.Cast<DataColumn>().Select(c => (GridViewColumn)new GridViewDataTextColumn { FieldName = c.ColumnName });
-            return cs.Select((c, k) => new { c, k }).Where(x => x.c.Visible && x.c.VisibleIndex != -1)
-                .OrderBy(x => x.c.VisibleIndex < 0 ? int.MaxValue : x.c.VisibleIndex).ThenBy(x => x.k).Select(x => x.c).ToList();
-        }
+        List<GridViewColumn> Shown() { return Columns.OrderBy(c => c.VisibleIndex).ToList(); }
 
         string CellText(GridViewDataColumn c, int i)
         {
             object v = c.FieldName != null && dt.Columns.Contains(c.FieldName) ? dt.Rows[i][c.FieldName] : null;
             var f = c.DisplayFormatString;
-            return v == null || v is DBNull ? "" : string.IsNullOrEmpty(f) ? Convert.ToString(v) : string.Format(f.Contains("{") ? f : "{0:" + f + "}", v);
+            return v == null || v is DBNull ? "" : string.IsNullOrEmpty(f) ? Convert.ToString(v) : string.Format(f, v);
         }
 
         /// <summary>For the exporter: the captions, then the rows' texts, of the shown data columns.</summary>
@@ -359,10 +299,10 @@ namespace DevExpress.Web.ASPxGridView
 
         string Cmd(GridViewCommandColumnButton b, ColumnCommandButtonType t, int i, string cmd)
         {
-            var e = new ASPxGridViewCommandButtonEventArgs(t, i);
+            var e = new ASPxGridViewCommandButtonEventArgs(i);
             if (b.Visible && CommandButtonInitialize != null) CommandButtonInitialize(this, e);
             string x = b.Text ?? t.ToString();
-            return !b.Visible || !e.Visible ? "" : e.Enabled ? Link(cmd + i, x) : "<span class=\"si-cmd si-disabled\" style=\"color:gray\">" + HttpUtility.HtmlEncode(x) + "</span> ";
+            return !b.Visible ? "" : e.Enabled ? Link(cmd + i, x) : "<span class=\"si-cmd si-disabled\" style=\"color:gray\">" + HttpUtility.HtmlEncode(x) + "</span> ";
         }
 
         protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
@@ -376,10 +316,9 @@ namespace DevExpress.Web.ASPxGridView
         protected override void RenderContents(HtmlTextWriter w)
         {
             var cs = Shown();
-            var cc = cs.OfType<GridViewCommandColumn>().FirstOrDefault() ?? new GridViewCommandColumn();
             string span = "<td colspan=\"" + Math.Max(1, cs.Count) + "\">";
             w.Write("<table id=\"" + ClientID + "_DXMainTable\" class=\"si-grid\" cellspacing=\"0\" cellpadding=\"4\" border=\"1\" style=\"border-collapse:collapse\"><tr class=\"si-grid-header\">");
-            foreach (var c in cs) w.Write("<th" + (c.Width.IsEmpty ? "" : " style=\"width:" + c.Width + "\"") + ">" + HttpUtility.HtmlEncode(c.Head) + "</th>");
+            foreach (var c in cs) w.Write("<th>" + HttpUtility.HtmlEncode(c.Head) + "</th>");
             w.Write("</tr>");
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -387,8 +326,8 @@ namespace DevExpress.Web.ASPxGridView
                 {
                     w.Write("<tr id=\"" + ClientID + "_DXEditingRow\" class=\"si-grid-editrow\">" + span);
                     ef.RenderControl(w);
-                    w.Write("<div class=\"si-grid-editbuttons\">" + Link("UPDATEEDIT", cc.UpdateButton.Text ?? "Update")
-                        + Link("CANCELEDIT", cc.CancelButton.Text ?? "Cancel") + "</div></td></tr>");
+                    w.Write("<div class=\"si-grid-editbuttons\">" + Link("UPDATEEDIT", "Update")
+                        + Link("CANCELEDIT", "Cancel") + "</div></td></tr>");
                     continue;
                 }
                 var tr = new TableRow { CssClass = "si-grid-row" };
@@ -400,7 +339,7 @@ namespace DevExpress.Web.ASPxGridView
                     tr.Cells.Add(new TableCell { Text = d != null ? HttpUtility.HtmlEncode(CellText(d, i)) : m == null ? "" :
                         Cmd(m.EditButton, ColumnCommandButtonType.Edit, i, "STARTEDIT|") + Cmd(m.DeleteButton, ColumnCommandButtonType.Delete, i, "DELETEROW|") });
                 }
-                if (HtmlRowCreated != null) HtmlRowCreated(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, i, tr, Key(i)));
+                if (HtmlRowCreated != null) HtmlRowCreated(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, i, tr));
                 tr.RenderControl(w);
             }
             if (dt.Rows.Count == 0) w.Write("<tr class=\"si-grid-empty\">" + span + "No data to display</td></tr>");
@@ -410,11 +349,10 @@ namespace DevExpress.Web.ASPxGridView
         protected override void Render(HtmlTextWriter w)
         {
             base.Render(w);
-            var p = new Dictionary<string, object>(JSProperties);
+            var p = new Dictionary<string, object>();
             if (CustomJSProperties != null) CustomJSProperties(this, new ASPxGridViewClientJSPropertiesEventArgs(p));
-            p["keys"] = Enumerable.Range(0, dt.Rows.Count).Select(Key).ToArray();
             p["editIndex"] = ei;
-            SIClient.Write(w, this, ClientInstanceName, "gv", p, ClientSideEvents, callback, null);
+            SIClient.Write(w, this, ClientInstanceName, p, ClientSideEvents, callback);
         }
     }
 }
