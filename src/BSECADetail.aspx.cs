@@ -66,6 +66,7 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string filepaths = "";
         try
         {
             if (OFDSelectFile.HasFile)
@@ -77,17 +78,17 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
                 string FilePath = Path.GetFileName(OFDSelectFile.PostedFile.FileName);
 
                 UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + FilePath);
-                OFDSelectFile.PostedFile.SaveAs(UploadPath);
                 FileInfo FCSV = new FileInfo(UploadPath);
 
-                string filepaths = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], FilePath);
+                filepaths = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], FilePath);
 
 
                 FFIXCSV = new FileInfo(UploadPath);
-                System.IO.File.Copy(UploadPath, filepaths, true);
 
                 if (IsValidFile(FCSV))
                 {
+                    OFDSelectFile.PostedFile.SaveAs(UploadPath);
+                    System.IO.File.Copy(UploadPath, filepaths, true);
 
                     ExportCSV.Classes.ClsSQLCSV clssql = new ExportCSV.Classes.ClsSQLCSV();
 
@@ -118,17 +119,6 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
                         importstatus.Text = "File :  " + HttpUtility.HtmlEncode(FilePath) + "  Successfully Uploaded !";
                     }
 
-                    if (File.Exists(UploadPath))
-                    {
-                        File.Delete(UploadPath);
-                    }
-
-                    if (File.Exists(filepaths))
-                    {
-                        File.Delete(filepaths);
-                    }
-
-
                 }
             }
         }
@@ -137,6 +127,18 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
             importstatus.Text = HttpUtility.HtmlEncode(exp.Message.ToString()) + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
+        finally
+        {
+            if (File.Exists(UploadPath))
+            {
+                File.Delete(UploadPath);
+            }
+
+            if (File.Exists(filepaths))
+            {
+                File.Delete(filepaths);
+            }
+        }
     }
 
     private bool IsValidFile(FileInfo FICSV)
@@ -144,6 +146,11 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
         if (FICSV.FullName.Length <= 0)
         {
             importstatus.Text = "No File Selected!";
+            return false;
+        }
+        else if (FICSV.Extension.ToLower() != ".csv" && FICSV.Extension.ToLower() != ".txt")
+        {
+            importstatus.Text = "InValid File Selection!";
             return false;
         }
         return true;

@@ -25,12 +25,12 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
     { get { return ((System.Web.Profile.DefaultProfile)this.Context.Profile); } }
     protected ASP.global_asax ApplicationInstance
     { get { return ((ASP.global_asax)(this.Context.ApplicationInstance)); } }
-    static string path;
-    static string path1;
-    static string FileName;
-    static string s;
-    static string time;
-    static string cannotParse;
+    string path;
+    string path1;
+    string FileName;
+    string s;
+    string time;
+    string cannotParse;
 
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -43,6 +43,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string sourcePath = "";
         try
         {
             if (NCDEXSelectFile.HasFile)
@@ -57,12 +58,12 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                 string fullFileName = System.IO.Path.GetFullPath(NCDEXSelectFile.PostedFile.FileName);
                 string fileName1 = fullFileName.Substring(fullFileName.LastIndexOf('\\') + 1);
                 var Date = fileName1.Split('.')[0];
-                var removeHyphen = Date.Substring(0, Date.Length - 10);
-                var IsHyphen = Date.Substring(Date.Length - 10);
+                var removeHyphen = Date.Substring(0, Math.Max(0, Date.Length - 10));
+                var IsHyphen = Date.Substring(Math.Max(0, Date.Length - 10));
                 IsHyphen = IsHyphen.Replace('_', '.');
                 Date = removeHyphen + IsHyphen;
-                FileName = "bhav.csv";
-                string sourcePath = (Server.MapPath((System.Configuration.ConfigurationManager.AppSettings["SaveCSV"]).ToString() + FileName));
+                FileName = "bhav" + Guid.NewGuid().ToString("N") + ".csv";
+                sourcePath = (Server.MapPath((System.Configuration.ConfigurationManager.AppSettings["SaveCSV"]).ToString() + FileName));
 
                 NCDEXSelectFile.PostedFile.SaveAs(sourcePath);
                 var fileInfo = new FileInfo(sourcePath);
@@ -100,7 +101,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                 else if (ddlFileList.SelectedItem.Value == "2")
                 {
 
-                    string filePath = (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"].ToString() + "bhav.csv");
+                    string filePath = (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"].ToString() + FileName);
 
                     DataSet ds = getData(sourcePath, Date);
 
@@ -137,16 +138,6 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                         }
                     }
                 }
-
-                if (File.Exists(sourcePath))
-                {
-                    File.Delete(sourcePath);
-                }
-
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
             }
             else
             {
@@ -154,9 +145,21 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
             }
         }
 
-        catch (Exception)
+        catch (Exception ex)
         {
+            lblMessage.Text = HttpUtility.HtmlEncode(ex.Message) + "<br>Error importing. Please try again";
+        }
+        finally
+        {
+            if (File.Exists(sourcePath))
+            {
+                File.Delete(sourcePath);
+            }
 
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
         }
     }
 

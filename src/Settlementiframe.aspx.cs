@@ -51,6 +51,7 @@ public partial class management_Settlementiframe : System.Web.UI.Page
     protected void BtnSave_Click(object sender, EventArgs e)
     {
         string systemfilepath = "";
+        string SqlDestination = "";
         try
         {
 
@@ -58,7 +59,7 @@ public partial class management_Settlementiframe : System.Web.UI.Page
             string fileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             systemfilepath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName.ToString().ToLower());
             System.IO.FileInfo FICSV = new System.IO.FileInfo(systemfilepath);
-            string SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
+            SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
 
             if (IsValidFile(FICSV) == true)
             {
@@ -119,7 +120,14 @@ public partial class management_Settlementiframe : System.Web.UI.Page
 
                 importstatus.Text = "File " + fileName + " Successfully Updated";
             }
-
+        }
+        catch (Exception ex)
+        {
+            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text += "Error importing. Please try again";
+        }
+        finally
+        {
             if (System.IO.File.Exists(systemfilepath) == true)
             {
                 System.IO.File.Delete(systemfilepath);
@@ -128,14 +136,6 @@ public partial class management_Settlementiframe : System.Web.UI.Page
             {
                 System.IO.File.Delete(SqlDestination);
             }
-
-
-
-        }
-        catch (Exception ex)
-        {
-            importstatus.Text = ex.Message.ToString() + "<br>";
-            importstatus.Text += "Error importing. Please try again";
         }
     }
 

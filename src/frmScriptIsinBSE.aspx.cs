@@ -60,6 +60,7 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string virtualPath = "";
         try
         {
             if (OFDSelectFile.HasFile == true)
@@ -68,11 +69,15 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
                 string _filname = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
 
                 UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + _filname);
+                if (IsValidFile(new FileInfo(UploadPath)) == false)
+                {
+                    return;
+                }
                 OFDSelectFile.PostedFile.SaveAs(UploadPath);
 
                 FileInfo inFile = new FileInfo(UploadPath);
 
-                string virtualPath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], _filname);
+                virtualPath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], _filname);
 
 
                 FFIXCSV = new FileInfo(UploadPath);
@@ -127,16 +132,6 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
                     }
                 }
 
-                if (System.IO.File.Exists(UploadPath))
-                {
-                    System.IO.File.Delete(UploadPath);
-                }
-
-                if (System.IO.File.Exists(virtualPath))
-                {
-                    System.IO.File.Delete(virtualPath);
-                }
-
 
             }
         }
@@ -147,12 +142,29 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
             importstatus.Text += "Error importing. Please try again";
 
         }
+        finally
+        {
+            if (System.IO.File.Exists(UploadPath))
+            {
+                System.IO.File.Delete(UploadPath);
+            }
+
+            if (System.IO.File.Exists(virtualPath))
+            {
+                System.IO.File.Delete(virtualPath);
+            }
+        }
     }
         private bool IsValidFile(FileInfo FICSV)
     {
         if (FICSV.FullName.Length <= 0)
         {
             importstatus.Text = "No File Selected!";
+            return false;
+        }
+        else if (FICSV.Extension.ToLower() != ".csv" && FICSV.Extension.ToLower() != ".txt")
+        {
+            importstatus.Text = "InValid File Selection!";
             return false;
         }
         return true;

@@ -44,25 +44,26 @@ public partial class management_frm_INRXClosingRates : System.Web.UI.Page
     protected void BtnSave_Click(object sender, EventArgs e)
     {
         string systemfilepath = "";
+        string SqlDestination = "";
         oGenericMethod = new GenericMethod();
         oGenericStoreProcedure = new GenericStoreProcedure();
 
         try
         {
             string upfile = System.IO.Path.GetExtension(OFDSelectFile.FileName);
-            string fullpath1 = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
 
             string fileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             systemfilepath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName);
             System.IO.FileInfo FICSV = new System.IO.FileInfo(systemfilepath);
-            string SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
+            SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
             System.IO.FileInfo FICSVSql = new System.IO.FileInfo(systemfilepath);
             string[] SP_Parameters = new string[3];
-            OFDSelectFile.PostedFile.SaveAs(System.IO.Path.GetFullPath(SqlDestination));
 
 
             if (OFDSelectFile.HasFile == true)
             {
+                string fullpath1 = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                OFDSelectFile.PostedFile.SaveAs(System.IO.Path.GetFullPath(SqlDestination));
                 #region "Testing Required"
                 oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
                 oGenericStoreProcedure = new GenericStoreProcedure();
@@ -87,14 +88,14 @@ public partial class management_frm_INRXClosingRates : System.Web.UI.Page
                         string StrDate = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
 
                         string filepath = "../ExportFiles/ServerDebugging/Import_Sapien_Trades" + StrDate + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(SP_Parameters1, "Import_Sapien_Trades"), filepath, false);
+                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(SP_Parameters1, "Import_INRXClosingRates"), filepath, false);
                     }
 
                     if (dsdata.Tables.Count > 0)
                     {
                         if (dsdata.Tables[0].Rows.Count > 0)
                         {
-                            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript14", "<script language='javascript'>alert('" + dsdata.Tables[0].Rows[0][0].ToString() + "');</script>");
+                            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript14", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(dsdata.Tables[0].Rows[0][0].ToString()) + "');</script>");
                         }
                         if (dsdata.Tables[1].Rows.Count > 0)
                         {
@@ -104,21 +105,23 @@ public partial class management_frm_INRXClosingRates : System.Web.UI.Page
                         }
                     }
                 }
-
-                if (System.IO.File.Exists(systemfilepath) == true)
-                {
-                    System.IO.File.Delete(systemfilepath);
-                }
-                if (System.IO.File.Exists(SqlDestination) == true)
-                {
-                    System.IO.File.Delete(SqlDestination);
-                }
                 #endregion
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScriptError", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+        }
+        finally
+        {
+            if (System.IO.File.Exists(systemfilepath) == true)
+            {
+                System.IO.File.Delete(systemfilepath);
+            }
+            if (System.IO.File.Exists(SqlDestination) == true)
+            {
+                System.IO.File.Delete(SqlDestination);
+            }
         }
     }
 }

@@ -51,6 +51,15 @@ public class ImportTests
     }
 
     [Fact]
+    public void NcdexXlsImportFailureIsShownAndItsUploadDeleted()
+    {
+        var browser = Page("BankAccMaster.aspx", user: "39", exchangeSegment: "9");
+        browser.Post("BtnSave", new Dictionary<string, string> { ["ddlFileList"] = "2" }, button: true, files: ("NCDEXSelectFile", "bhav14_12_2026.xls", "not a workbook"));
+        Assert.Contains("Error importing. Please try again", browser.Html);
+        Assert.Empty(Directory.GetFiles(Path.Combine(site.SiteDir, "Uploads"), "bhav*"));
+    }
+
+    [Fact]
     public void NcdexImportWithoutAFileAsksForOne()
     {
         var browser = Page("BankAccMaster.aspx");
@@ -88,6 +97,9 @@ public class ImportTests
         browser.Post("BtnSave", button: true, files: ("OFDSelectFile", "DailyMargin_20261214100000.csv", "Date,Symbol,Margin\n2026-12-14,GOLD,6.5\n"));
         Assert.Contains("File DailyMargin_20261214100000.csvSuccessfully Uploaded", browser.Html);
         Assert.Equal(new[] { "MCX", "2026-12-14", "GOLD" }, site.Rows("select Exchange, MarginDate, Symbol from Trans_DailyComMargin where ModifyUser = 35")[0]);
+        browser.Post("BtnSave", button: true, files: ("OFDSelectFile", "DailyMargin_20261215100000.xlsx", "Date,Symbol,Margin\n2026-12-15,SILVER,7\n"));
+        Assert.Contains("InValid File Selection!", browser.Html);
+        Assert.Single(site.Rows("select * from Trans_DailyComMargin where ModifyUser = 35"));
     }
 
     [Fact]
