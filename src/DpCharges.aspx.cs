@@ -128,16 +128,16 @@ public partial class management_Config_DpCharges : System.Web.UI.Page, System.We
     protected void DPChargeMainGrid_CustomCallback(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewCustomCallbackEventArgs e)
     {
         // "A" lists by the selected account; any other choice lists by the selected group.
-        if (rbdp.Value == "A")
+        if (Convert.ToString(rbdp.Value) == "A")
         {
-            if (txtAccount_hidden.Text != "" &&  (cmbDp.Value).ToString() != null)
+            if (txtAccount_hidden.Text != "" &&  cmbDp.Value != null)
             {
                 DPChargeDataSource.SelectCommand = "Select DPChargeMain_ID,Convert(varchar(12),DPChargeMain_DateFrom,106) as DPChargeMain_DateFrom,Convert(varchar(12),DPChargeMain_DateTo,106) as DPChargeMain_DateTo from Config_DPChargeMain WHERE DPChargeMain_BenAcGrpID='" + SqlText(txtAccount_hidden.Text) + "'and DPChargeMain_DPID=(select exch_TMCode from tbl_master_companyExchange where exch_TMCode='" + SqlText(cmbDp.Value.ToString()) + "')";
             }
         }
         else
         {
-            if (txtGroup_hidden.Text != "" &&  (cmbDp.Value).ToString() != null)
+            if (txtGroup_hidden.Text != "" &&  cmbDp.Value != null)
             {
                 DPChargeDataSource.SelectCommand = "Select DPChargeMain_ID,Convert(varchar(12),DPChargeMain_DateFrom,106) as DPChargeMain_DateFrom,Convert(varchar(12),DPChargeMain_DateTo,106) as DPChargeMain_DateTo from Config_DPChargeMain WHERE DPChargeMain_BenAcGrpID='" + SqlText(txtGroup_hidden.Text) + "'and DPChargeMain_DPID=(select exch_TMCode from tbl_master_companyExchange where exch_TMCode='" + SqlText(cmbDp.Value.ToString()) + "')";
             }
@@ -154,16 +154,18 @@ public partial class management_Config_DpCharges : System.Web.UI.Page, System.We
     {
         string id = e.Keys[0].ToString();
         String cnn = System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"];
-        SqlConnection con = new SqlConnection(cnn);
-        con.Open();
-        SqlCommand cmd = new SqlCommand("DpChargeMain_Delete", con);
-        cmd.CommandType = System.Data.CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@DPChargeMain_ID", id);
-        cmd.ExecuteNonQuery();
-        con.Close();
+        using (SqlConnection con = new SqlConnection(cnn))
+        {
+            con.Open();
+            SqlCommand cmd = new SqlCommand("DpChargeMain_Delete", con);
+            cmd.CommandType = System.Data.CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@DPChargeMain_ID", id);
+            cmd.ExecuteNonQuery();
+            con.Close();
+        }
         // The list is rebuilt to match either the account or the group, since deleting does not
         // look at the account or group choice.
-        DPChargeDataSource.SelectCommand = "Select DPChargeMain_ID,Convert(varchar(12),DPChargeMain_DateFrom,106) as DPChargeMain_DateFrom,Convert(varchar(12),DPChargeMain_DateTo,106) as DPChargeMain_DateTo from Config_DPChargeMain WHERE (DPChargeMain_BenAcGrpID='" + SqlText(txtAccount_hidden.Text) + "'  or DPChargeMain_BenAcGrpID='" + SqlText(txtGroup_hidden.Text) + "' ) and DPChargeMain_DPID=(select exch_TMCode from tbl_master_companyExchange where exch_TMCode='" + SqlText(cmbDp.Value.ToString()) + "')";
+        DPChargeDataSource.SelectCommand = "Select DPChargeMain_ID,Convert(varchar(12),DPChargeMain_DateFrom,106) as DPChargeMain_DateFrom,Convert(varchar(12),DPChargeMain_DateTo,106) as DPChargeMain_DateTo from Config_DPChargeMain WHERE (DPChargeMain_BenAcGrpID='" + SqlText(txtAccount_hidden.Text) + "'  or DPChargeMain_BenAcGrpID='" + SqlText(txtGroup_hidden.Text) + "' ) and DPChargeMain_DPID=(select exch_TMCode from tbl_master_companyExchange where exch_TMCode='" + SqlText(Convert.ToString(cmbDp.Value)) + "')";
         DPChargeMainGrid.ClearSort();
         DPChargeMainGrid.DataBind();
         // The stored procedure has already removed the row, so the grid's own delete is cancelled.

@@ -63,7 +63,7 @@ public class management_GenerateCFMTM : System.Web.UI.Page, System.Web.SessionSt
             dtFrom.Value = Convert.ToDateTime(format[0].ToString().Trim());
 
             dtTo.EditFormatString = oconverter.GetDateFormat("Date");
-            dtTo.Value = Convert.ToDateTime(format[0].ToString().Trim());
+            dtTo.Value = Convert.ToDateTime(format[2].ToString().Trim());
         }
 
     }

@@ -16,7 +16,15 @@ public partial class management_trade : System.Web.UI.Page
     Converter oconverter = new Converter();
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
-    static DataSet ds = new DataSet();
+    // The trades of this user's last load, kept in the session for the later postbacks.
+    DataSet ds
+    {
+        get
+        {
+            if (Session["management_trade_ds"] == null) Session["management_trade_ds"] = new DataSet();
+            return (DataSet)Session["management_trade_ds"];
+        }
+    }
     int pageindex;
     int pagecount;
     int pageSize;
@@ -86,7 +94,7 @@ public partial class management_trade : System.Web.UI.Page
                 }
 
                 pageSize = 5;
-                pagecount = (ds.Tables[0].Rows.Count / pageSize) + 1;
+                pagecount = Math.Max(1, (ds.Tables[0].Rows.Count + pageSize - 1) / pageSize);
                 TotalPages.Value = pagecount.ToString();
 
                 if (pageindex <= 0)
@@ -98,13 +106,13 @@ public partial class management_trade : System.Web.UI.Page
                 if (pageindex >= int.Parse(TotalPages.Value.ToString()))
                 {
                     pageindex = int.Parse(TotalPages.Value.ToString()) - 1;
-                    System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide1", "Disable('N');", true);
+                    System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide2", "Disable('N');", true);
                 }
 
                 if (pageindex >= int.Parse(TotalPages.Value.ToString()) - 1)
                 {
                     pageindex = int.Parse(TotalPages.Value.ToString()) - 1;
-                    System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide1", "Disable('N');", true);
+                    System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide2", "Disable('N');", true);
                 }
                 grdTradeProcess.PageIndex = pageindex;
                 CurrentPage.Value = pageindex.ToString();

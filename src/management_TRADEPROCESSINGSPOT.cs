@@ -232,7 +232,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
         {
             ScriptManager.RegisterStartupScript(this, this.GetType(), "confirmmessage", "confirmmessage();", true);
         }
-        else if (cont.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == "")
+        else if (coun == 0 || cont.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == "")
         {
             delcontract();
         }
@@ -303,7 +303,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             ds.Reset();
             adap.Fill(ds);
             adap.Dispose();
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "STATUS", "ALERTSTATUS('17','0');", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "DELSTATUS", "ALERTSTATUS('17','0');", true);
         }
 
         processs();

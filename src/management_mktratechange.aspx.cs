@@ -133,13 +133,13 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         }
     }
     /// <summary>
-    /// When "All" is checked, every distinct series for the segment is appended to Scrips. Any ids
-    /// already chosen through the callback stay in front, and duplicates are not removed.
+    /// When "All" is checked, Scrips becomes every distinct series for the segment.
     /// </summary>
     private void fn_instrument()
     {
         if (rdInstrumentAll.Checked == true)
         {
+            Scrips = null;
             DataTable dt_instrument = oDBEngine.GetDataTable("Master_Equity", "distinct Equity_SeriesID", "Equity_ExchSegmentID='" + Convert.ToString(HttpContext.Current.Session["ExchangeSegmentID"]).Replace("'", "''") + "'");
             if (dt_instrument.Rows.Count > 0)
             {
@@ -304,21 +304,23 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         // The whole grid is sent as one XML document, so all rows are saved in a single call.
         string data = oconverter.ConvertDataTableToXML(dt);
         string connectionString = ConfigurationManager.AppSettings["DBConnectionDefault"];
-        SqlConnection con1 = new SqlConnection(connectionString);
-        con1.Open();
-        SqlCommand cmd = new SqlCommand("[Sp_MKtRateChangeCM]", con1);
-        cmd.CommandType = CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@ALLMKTRATEDATE", data);
-        cmd.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
-        cmd.Parameters.AddWithValue("@Companyid", Session["LastCompany"].ToString());
-        cmd.Parameters.AddWithValue("@date", dtFor.Value);
-        cmd.Parameters.AddWithValue("@SettNo", Session["LastSettNo"].ToString().Substring(0, 7));
-        cmd.Parameters.AddWithValue("@SettType", Session["LastSettNo"].ToString().Substring(7, 1));
-        cmd.Parameters.AddWithValue("@product", "NA");
-        cmd.Parameters.AddWithValue("@TYPE", "UPDATE");
-       
-        result = cmd.ExecuteNonQuery();
-        con1.Close();
+        using (SqlConnection con1 = new SqlConnection(connectionString))
+        {
+            con1.Open();
+            SqlCommand cmd = new SqlCommand("[Sp_MKtRateChangeCM]", con1);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@ALLMKTRATEDATE", data);
+            cmd.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
+            cmd.Parameters.AddWithValue("@Companyid", Session["LastCompany"].ToString());
+            cmd.Parameters.AddWithValue("@date", dtFor.Value);
+            cmd.Parameters.AddWithValue("@SettNo", Session["LastSettNo"].ToString().Substring(0, 7));
+            cmd.Parameters.AddWithValue("@SettType", Session["LastSettNo"].ToString().Substring(7, 1));
+            cmd.Parameters.AddWithValue("@product", "NA");
+            cmd.Parameters.AddWithValue("@TYPE", "UPDATE");
+
+            result = cmd.ExecuteNonQuery();
+            con1.Close();
+        }
         // The success alert appears only when the procedure reports affected rows. A result of
         // zero, or -1 under SET NOCOUNT ON, shows nothing.
         if (result > 0)

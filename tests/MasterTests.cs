@@ -72,6 +72,11 @@ public class MasterTests
         // The DP list follows the chosen company.
         browser.Post("cmbCompany", Values("cmbCompany", "C1211B"));
         Assert.DoesNotContain("IN1211", browser.Html);
+        // Show for a company without a DP lists nothing.
+        browser = Page("DpCharges.aspx", "1211", "C1211B", "1211");
+        browser.Post("DPChargeMainGrid", Values("txtAccount_hidden", "ACC1211"), argument: "CB|Show");
+        Assert.Contains("No data to display", browser.Html);
+        Assert.Contains("CallGroup();", browser.Html);
     }
 
     void SeedSettlementFees()

@@ -127,14 +127,18 @@ public class ProcessingTests
         string[] notes = { "CN-C1-20260602", "CN-C2-20260603", "CN-C3-20260604", "CN-C2-20260605" };
         string[] Expected(string other) => notes.Select((note, i) => chosen[i] == '1' ? note : other).ToArray();
         var browser = Page("TRADEPROCESSINGSPOT.aspx", "69" + chosen, company, "2026693N");
+        browser.Post("btngenerate", With(With(choice, "ddlaction", "1"), "dtto", "01-06-2026"), button: true);
+        Assert.Contains("ALERTSTATUS(2,0);", browser.Html);
         browser.Post("btngenerate", With(choice, "ddlaction", "1"), button: true);
         Assert.Contains("ALERTSTATUS('17','0');", browser.Html);
+        Assert.Contains("ALERTSTATUS(1,0);", browser.Html);
         Assert.Equal(Expected("-"), Contracts(company));
         browser.Post("btngenerate", With(choice, "ddlaction", "1"), button: true);
         Assert.Contains("confirmmessage();", browser.Html);
         site.Exec("update Trans_COMCustomerTrades set COMCustomerTrades_CONTRACTNOTENUMBER = 'OLD' where COMCustomerTrades_Companyid = @p0", company);
         browser.Post("btnregenerate", choice, button: true);
         Assert.Contains("ALERTSTATUS('17','0');", browser.Html);
+        Assert.Contains("ALERTSTATUS(1,0);", browser.Html);
         Assert.Equal(Expected("OLD"), Contracts(company));
     }
 
@@ -167,6 +171,11 @@ public class ProcessingTests
         Assert.Equal("61001", Rows(browser.Html)[0]);
         browser.Post("lnkPage2");
         Assert.Equal(new[] { "61006", "61007" }, Rows(browser.Html));
+        // Five rows are one page.
+        var five = TradeView("615", "KeyVal='C1','C3'&KeyVal_InternalID=ALL");
+        Assert.Contains("Disable('N');", five.Html);
+        five.Post("lnkLast");
+        Assert.Equal(new[] { "61001", "61003", "61005", "61007", "61008" }, Rows(five.Html));
     }
 
     [Fact]

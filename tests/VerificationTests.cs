@@ -77,9 +77,12 @@ public class VerificationTests
         site.Exec("insert into master_nsdlclients values ('17210001', 'IN517210', 3)");
         site.Exec("insert into master_nsdlbplist values ('IN517210', 1, 'IN001721')");
         site.Exec("insert into Master_NsdlMarketTypes values ('IN001721', '01', 'Normal'), ('IN001721', '02', 'Auction')");
+        site.Exec("insert into master_nsdlclients values ('17220001', 'IN517220', 3)");
         Slip("NSDL", "06-03-2025", "S1721", "17210001", "IN300001", "2", "Off-Market");
+        Slip("NSDL", "06-03-2025", "S1722", "17220001", "IN300001", "2", "Off-Market");
         var browser = Open("1721", "06-03-2025");
         Grid(browser, "STARTEDIT|0");
+        Assert.Contains("<script>PageLoad();</script>", browser.Html);
         Assert.Equal(new[] { "1=Market", "2=Off-Market", "31=Inter-Depository(Mkt.)(N)", "32=Inter-Depository(Mkt.)(E)", "4=Inter-Depository(OffMkt.)" }, Options(browser, "GvMatchedRecord_ef_ComboTranType"));
         Assert.Equal("2", browser.Fields()["GvMatchedRecord$ef$ComboTranType"]);
         Assert.Equal(new[] { "01=Normal", "02=Auction" }, Options(browser, "GvMatchedRecord_ef_ComboMktfrm"));
@@ -88,6 +91,9 @@ public class VerificationTests
         Assert.Contains("OnEditUpdate()", browser.Html);
         Assert.DoesNotContain("DXEditingRow", browser.Html);
         Assert.Equal(new[] { "25", "IN301111", "IN30111130000001", "Accept" }, site.Rows("select Quantity, OtherDPID, CounterClientID, AcceptReject from Trans_OfflineBatchImport where SlipNumber = 'S1721'")[0]);
+        Grid(browser, "STARTEDIT|1");
+        Assert.Equal("2", browser.Fields()["GvMatchedRecord$ef$ComboTranType"]);
+        Assert.Empty(Options(browser, "GvMatchedRecord_ef_ComboMktfrm"));
     }
 
     [Fact]
@@ -119,18 +125,22 @@ public class VerificationTests
     }
 
     [Fact]
-    public void TheSelectedSlipIsVerifiedOnce()
+    public void TheSelectedSlipsAreVerifiedOnce()
     {
         Slip("NSDL", "10-03-2025", "S1741", "10000001", "IN300001", "2", "Off-Market");
         Slip("NSDL", "10-03-2025", "S1742", "10000002", "IN300001", "2", "Off-Market");
+        Slip("NSDL", "10-03-2025", "S1743", "10000003", "IN300001", "2", "Off-Market");
         var browser = Open("1741", "10-03-2025");
         string slip = Options(browser, "CmbSlip")[0].Split('=')[0];
         Grid(browser, "CB|x|" + slip + "~SlipNumber");
         Assert.Contains("alert('Successfully Verified.')", browser.Html);
-        Assert.Equal(new[] { "S1742+N+10000002+IN300001=S1742" }, Options(browser, "CmbSlip"));
-        Assert.Equal(new[] { "S1741 1741 1", "S1742  0" }, site.Rows("select SlipNumber, VerifiedBy, VerifyDateTime is not null from Trans_OfflineBatchImport where SlipNumber like 'S174%' order by 1").Select(r => string.Join(" ", r)));
+        Assert.Equal(new[] { "S1742+N+10000002+IN300001=S1742", "S1743+N+10000003+IN300001=S1743" }, Options(browser, "CmbSlip"));
+        Assert.Equal(new[] { "S1741 1741 1", "S1742  0", "S1743  0" }, site.Rows("select SlipNumber, VerifiedBy, VerifyDateTime is not null from Trans_OfflineBatchImport where SlipNumber like 'S174%' order by 1").Select(r => string.Join(" ", r)));
         Grid(browser, "CB|x|" + slip + "~SlipNumber");
         Assert.Contains("alert('Some Problem to Verify Record.')", browser.Html);
+        Grid(browser, "CB|x|" + string.Join(",", Options(browser, "CmbSlip").Select(o => o.Split('=')[0])) + "~SlipNumber");
+        Assert.Contains("alert('Successfully Verified.')", browser.Html);
+        Assert.Equal(3, site.Rows("select * from Trans_OfflineBatchImport where SlipNumber like 'S174%' and VerifiedBy = '1741'").Count);
     }
 
     [Fact]

@@ -388,16 +388,21 @@ namespace ASP {
             string connectionString = ConfigurationManager.AppSettings["DBConnectionDefault"];
             string[] connectionParts = connectionString.Split(';');
             string reportPath = Server.MapPath("..\\management\\SingleCapturingTransaction.rpt");
-            report.Load(reportPath);
-            report.SetDataSource(reportData.Tables[1]);
-            report.SetDatabaseLogon(
-                connectionParts[2].Substring(connectionParts[2].IndexOf("=") + 1).Trim(),
-                connectionParts[3].Substring(connectionParts[3].IndexOf("=") + 1).Trim(),
-                connectionParts[0].Substring(connectionParts[0].IndexOf("=") + 1).Trim(),
-                connectionParts[1].Substring(connectionParts[1].IndexOf("=") + 1).Trim(),
-                false);
-            report.SetParameterValue("@feild", companyField);
-            report.ExportToHttpResponse(ExportFormatType.PortableDocFormat, Response, true, fileName);
+            try {
+                report.Load(reportPath);
+                report.SetDataSource(reportData.Tables[1]);
+                report.SetDatabaseLogon(
+                    connectionParts[2].Substring(connectionParts[2].IndexOf("=") + 1).Trim(),
+                    connectionParts[3].Substring(connectionParts[3].IndexOf("=") + 1).Trim(),
+                    connectionParts[0].Substring(connectionParts[0].IndexOf("=") + 1).Trim(),
+                    connectionParts[1].Substring(connectionParts[1].IndexOf("=") + 1).Trim(),
+                    false);
+                report.SetParameterValue("@feild", companyField);
+                report.ExportToHttpResponse(ExportFormatType.PortableDocFormat, Response, true, fileName);
+            } finally {
+                report.Close();
+                report.Dispose();
+            }
         }
 
         private string Fetch_Exchange(string BenID) {
@@ -408,12 +413,16 @@ namespace ASP {
                 if (clients.Rows.Count > 0 && clients.Rows[0][0] != null) {
                     condition = "(NsdlBPList_BPRole=1 or NsdlBPList_BPRole=40)  and nsdlbplist_bpid='" + EscapeSql(clients.Rows[0][0].ToString()) + "'";
                     DataTable bpList = oDBEngine.GetDataTable("master_nsdlbplist", "nsdlbplist_associatedccid", condition);
-                    return bpList.Rows[0][0].ToString();
+                    if (bpList.Rows.Count > 0) {
+                        return bpList.Rows[0][0].ToString();
+                    }
                 }
             } else {
                 condition = "SUBSTRING(CDSLCLIENTS_BOID,9,8)='" + EscapeSql(BenID) + "'";
                 DataTable cdslClients = oDBEngine.GetDataTable("MASTER_CDSLCLIENTS", "CDSLCLIENTS_EXCHANGEID", condition);
-                return cdslClients.Rows[0][0].ToString();
+                if (cdslClients.Rows.Count > 0) {
+                    return cdslClients.Rows[0][0].ToString();
+                }
             }
             return null;
         }
@@ -610,7 +619,7 @@ namespace ASP {
             string entryUserRole = "";
             string enteredBy = "";
             DataTable marketTypes = new DataTable();
-            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "heightL", "<script>PageLoad();</script>");
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "PageLoad", "<script>PageLoad();</script>");
             ASPxGridView grid = GvMatchedRecord;
             int rowIndex = grid.EditingRowVisibleIndex;
             TextBox txtDpIdSource = (TextBox)grid.FindEditFormTemplateControl("txtdpid");
@@ -1148,7 +1157,7 @@ namespace ASP {
             if (items.Length > 0) {
                 string command = items[items.Length - 1].Split('~')[1];
                 if (command == "SlipNumber") {
-                    slipList = items[0].Split('~')[0];
+                    slipList = parameters[1].Split('~')[0];
                     string slipText = slipList.Split('~')[0];
                     string[] slips = slipText.Split(',');
                     DataSet slipData = new DataSet();

@@ -254,8 +254,8 @@ namespace DevExpress.Web.ASPxEditors
         public ASPxRadioButtonList() { ClientSideEvents = new ClientSideEvents(); }
         [PersistenceMode(PersistenceMode.InnerProperty)] public ClientSideEvents ClientSideEvents { get; set; }
 
-        /// <summary>The selected item's value, or null (a string, so == compares text).</summary>
-        public string Value
+        /// <summary>The selected item's value, or null.</summary>
+        public object Value
         {
             get { return SelectedIndex < 0 ? null : SelectedValue; }
         }

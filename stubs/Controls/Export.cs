@@ -128,7 +128,7 @@ namespace CrystalDecisions.Shared
 namespace CrystalDecisions.CrystalReports.Engine
 {
     /// <summary>Remembers the report path, data and parameters; exports them as a PDF of text lines.</summary>
-    public class ReportDocument
+    public class ReportDocument : IDisposable
     {
         readonly List<KeyValuePair<string, object>> parameters = new List<KeyValuePair<string, object>>();
         DataTable data;
@@ -136,6 +136,9 @@ namespace CrystalDecisions.CrystalReports.Engine
         public string FileName { get; private set; }
         public void Load(string filename) { FileName = filename; }
         public void SetDataSource(DataTable table) { data = table; }
+        /// <summary>Lets go of the loaded report, its data and parameters.</summary>
+        public void Close() { FileName = null; data = null; parameters.Clear(); }
+        public void Dispose() { Close(); }
         public void SetDatabaseLogon(string user, string password, string server, string database, bool ignoreCase) { }
 
         public void SetParameterValue(string name, object value)
