@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// File-import jobs J1, J2, J4, J5, J6.
+// File-import jobs: BSE corporate actions, NCDEX closing rates, CSTC, daily margin, INRX closing rates.
 [Collection("site")]
 public class ImportTests
 {

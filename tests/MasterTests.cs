@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
-// Masters and lists J12 to J15.
+// Masters and lists: DP charges, settlement fees, slip book stock, margin holdback.
 [Collection("site")]
 public class MasterTests
 {

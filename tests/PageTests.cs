@@ -1,7 +1,7 @@
 using System.Net;
 using Xunit;
 
-// J0 sign-in and page access, J16 the pages with nothing but their form.
+// Sign-in and page access, and the pages with nothing but their form.
 [Collection("site")]
 public class PageTests
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Processing jobs J7 to J11.
+// Processing jobs: CF MTM, spot expiry, spot trade processing, the trade view, market rate change.
 [Collection("site")]
 public class ProcessingTests
 {

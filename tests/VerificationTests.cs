@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// J17: offline batch verification, management/frm_Verification_OfflineBatchImport.aspx.
+// Offline batch verification, management/frm_Verification_OfflineBatchImport.aspx.
 [Collection("site")]
 public class VerificationTests
 {
