@@ -66,7 +66,7 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
-        string filepaths = "";
+        string SqlDestination = "";
         try
         {
             if (OFDSelectFile.HasFile)
@@ -74,13 +74,13 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
 
                 string Extension = Path.GetExtension(OFDSelectFile.FileName);
 
-                string FileName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
-                string FilePath = Path.GetFileName(OFDSelectFile.PostedFile.FileName);
+                string fullPath = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                string fileName = Path.GetFileName(OFDSelectFile.PostedFile.FileName);
 
-                UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + FilePath);
+                UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName);
                 FileInfo FCSV = new FileInfo(UploadPath);
 
-                filepaths = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], FilePath);
+                SqlDestination = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
 
 
                 FFIXCSV = new FileInfo(UploadPath);
@@ -88,17 +88,13 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
                 if (IsValidFile(FCSV))
                 {
                     OFDSelectFile.PostedFile.SaveAs(UploadPath);
-                    System.IO.File.Copy(UploadPath, filepaths, true);
-
-                    ExportCSV.Classes.ClsSQLCSV clssql = new ExportCSV.Classes.ClsSQLCSV();
-
-                    DBEngine GenericDBObject = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
+                    System.IO.File.Copy(UploadPath, SqlDestination, true);
 
                     if (Session["userid"] != null)
                     {
                         ClearArray();
 
-                        String test11 = Session["userlastsegment"].ToString();
+                        String lastSegment = Session["userlastsegment"].ToString();
 
                         InputName[0] = "ModifyUser";
                         InputName[1] = "ExcSegmt";
@@ -111,12 +107,12 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
 
 
                         InputValue[0] = Session["userid"].ToString();
-                        InputValue[1] = test11;
-                        InputValue[2] = filepaths.ToString().Trim();
+                        InputValue[1] = lastSegment;
+                        InputValue[2] = SqlDestination.Trim();
                         SQLProcedures.SelectProcedureArr("[IMPORT_BSECADETAIL]", InputName, InputType, InputValue);
 
 
-                        importstatus.Text = "File :  " + HttpUtility.HtmlEncode(FilePath) + "  Successfully Uploaded !";
+                        importstatus.Text = "File :  " + HttpUtility.HtmlEncode(fileName) + "  Successfully Uploaded !";
                     }
 
                 }
@@ -124,7 +120,7 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
         }
         catch (Exception exp)
         {
-            importstatus.Text = HttpUtility.HtmlEncode(exp.Message.ToString()) + "<br>";
+            importstatus.Text = HttpUtility.HtmlEncode(exp.Message) + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
         finally
@@ -134,9 +130,9 @@ public class management_BSECADetail : System.Web.UI.Page, System.Web.SessionStat
                 File.Delete(UploadPath);
             }
 
-            if (File.Exists(filepaths))
+            if (File.Exists(SqlDestination))
             {
-                File.Delete(filepaths);
+                File.Delete(SqlDestination);
             }
         }
     }

@@ -56,17 +56,16 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                 cannotParse = string.Empty;
 
                 string fullFileName = System.IO.Path.GetFullPath(NCDEXSelectFile.PostedFile.FileName);
-                string fileName1 = fullFileName.Substring(fullFileName.LastIndexOf('\\') + 1);
-                var Date = fileName1.Split('.')[0];
-                var removeHyphen = Date.Substring(0, Math.Max(0, Date.Length - 10));
-                var IsHyphen = Date.Substring(Math.Max(0, Date.Length - 10));
-                IsHyphen = IsHyphen.Replace('_', '.');
-                Date = removeHyphen + IsHyphen;
+                string clientFileName = fullFileName.Substring(fullFileName.LastIndexOf('\\') + 1);
+                var sheetName = clientFileName.Split('.')[0];
+                var namePart = sheetName.Substring(0, Math.Max(0, sheetName.Length - 10));
+                var datePart = sheetName.Substring(Math.Max(0, sheetName.Length - 10));
+                datePart = datePart.Replace('_', '.');
+                sheetName = namePart + datePart;
                 FileName = "bhav" + Guid.NewGuid().ToString("N") + ".csv";
                 sourcePath = (Server.MapPath((System.Configuration.ConfigurationManager.AppSettings["SaveCSV"]).ToString() + FileName));
 
                 NCDEXSelectFile.PostedFile.SaveAs(sourcePath);
-                var fileInfo = new FileInfo(sourcePath);
                 path = Path.Combine((System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"]), FileName);
 
                 if (ddlFileList.SelectedItem.Value == "1")
@@ -86,10 +85,10 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                     InputType[3] = "I";
                     InputType[4] = "V";
                     InputValue[0] = "InsertMarketStats";
-                    InputValue[1] = path.ToString().Trim();
+                    InputValue[1] = path.Trim();
                     InputValue[2] = Session["userid"].ToString();
                     InputValue[3] = HttpContext.Current.Session["ExchangeSegmentID"].ToString();
-                    InputValue[4] = ddlFileList.SelectedItem.Value.ToString();
+                    InputValue[4] = ddlFileList.SelectedItem.Value;
                     DataTable dtArr = SQLProcedures.SelectProcedureArr("SP_INSUP_NCDEXClosingRates", InputName, InputType, InputValue);
 
                     if (dtArr.Rows.Count > 0)
@@ -103,7 +102,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
 
                     string filePath = (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"].ToString() + FileName);
 
-                    DataSet ds = getData(sourcePath, Date);
+                    DataSet ds = getData(sourcePath, sheetName);
 
                     if (ds.Tables.Count > 0)
                     {
@@ -124,10 +123,10 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                             InputType[3] = "I";
                             InputType[4] = "V";
                             InputValue[0] = "InsertMarketStats";
-                            InputValue[1] = filePath.ToString().Trim();
+                            InputValue[1] = filePath.Trim();
                             InputValue[2] = Session["userid"].ToString();
                             InputValue[3] = HttpContext.Current.Session["ExchangeSegmentID"].ToString();
-                            InputValue[4] = ddlFileList.SelectedItem.Value.ToString();
+                            InputValue[4] = ddlFileList.SelectedItem.Value;
 
                             DataTable dtArr = SQLProcedures.SelectProcedureArr("SP_INSUP_NCDEXClosingRates", InputName, InputType, InputValue);
 
@@ -175,7 +174,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
         Array.Clear(InputValue, 0, InputValue.Length - 1);
     }
 
-    private System.Data.DataSet getData(string FilePath, string Sheet1)
+    private System.Data.DataSet getData(string FilePath, string sheetName)
     {
         string sql;
 
@@ -187,7 +186,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
 
 
 
-        sql = @"SELECT * FROM [" + Sheet1.Replace("]", string.Empty) + "$]";
+        sql = @"SELECT * FROM [" + sheetName.Replace("]", string.Empty) + "$]";
         System.Data.DataSet ds = new System.Data.DataSet();
         OleDbDataAdapter adptr;
         {

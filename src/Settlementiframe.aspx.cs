@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using ExportCSV.Classes;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Web.UI.WebControls.WebParts;
@@ -55,9 +54,9 @@ public partial class management_Settlementiframe : System.Web.UI.Page
         try
         {
 
-            string fullpath1 = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+            string fullPath = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             string fileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
-            systemfilepath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName.ToString().ToLower());
+            systemfilepath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName.ToLower());
             System.IO.FileInfo FICSV = new System.IO.FileInfo(systemfilepath);
             SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
 
@@ -65,7 +64,6 @@ public partial class management_Settlementiframe : System.Web.UI.Page
             {
                 OFDSelectFile.PostedFile.SaveAs(systemfilepath);
                 System.IO.File.Copy(systemfilepath, SqlDestination, true);
-                ClsSQLCSV objCSV = new ClsSQLCSV();
 
 
                 ClearArray();
@@ -101,7 +99,7 @@ public partial class management_Settlementiframe : System.Web.UI.Page
 
 
 
-                InputValue[0] = SqlDestination.ToString().Trim();
+                InputValue[0] = SqlDestination.Trim();
                 if (chkN.Checked == true) { InputValue[1] = "N"; } else { InputValue[1] = "NN"; }
                 if (chkW.Checked == true) { InputValue[2] = "W"; } else { InputValue[2] = "WW"; }
                 if (chkA.Checked == true) { InputValue[3] = "A"; } else { InputValue[3] = "AA"; }
@@ -123,7 +121,7 @@ public partial class management_Settlementiframe : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
             importstatus.Text += "Error importing. Please try again";
         }
         finally

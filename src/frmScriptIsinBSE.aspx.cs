@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
-using ExportCSV.Classes;
 
 public partial class management_frmScriptIsinBSE : System.Web.UI.Page
 {
@@ -60,33 +59,29 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
-        string virtualPath = "";
+        string SqlDestination = "";
         try
         {
             if (OFDSelectFile.HasFile == true)
             {
-                string PhysicalPath = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
-                string _filname = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
+                string fullPath = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                string fileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
 
-                UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + _filname);
+                UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName);
                 if (IsValidFile(new FileInfo(UploadPath)) == false)
                 {
                     return;
                 }
                 OFDSelectFile.PostedFile.SaveAs(UploadPath);
 
-                FileInfo inFile = new FileInfo(UploadPath);
-
-                virtualPath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], _filname);
+                SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
 
 
                 FFIXCSV = new FileInfo(UploadPath);
 
 
-                System.IO.File.Copy(UploadPath, virtualPath, true);
+                System.IO.File.Copy(UploadPath, SqlDestination, true);
 
-                ClsSQLCSV objClsSQLCSV = new ClsSQLCSV();
-                DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
                 if (HttpContext.Current.Session["ExchangeSegmentID"].ToString() == "7")
                 {
                     if (Session["userid"] != null)
@@ -99,17 +94,17 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
                         InputType[1] = "V";
                         InputType[2] = "I";
                         InputValue[0] = "InsertDailyComMargin";
-                        InputValue[1] = virtualPath.ToString().Trim();
+                        InputValue[1] = SqlDestination.Trim();
                         InputValue[2] = Session["userid"].ToString();
                         SQLProcedures.SelectProcedureArr("[MCXCOM_DailyComMargin]", InputName, InputType, InputValue);
-                        importstatus.Text = "File " + _filname + "Successfully Uploaded";
+                        importstatus.Text = "File " + fileName + "Successfully Uploaded";
                     }
                 }
                 else if (HttpContext.Current.Session["ExchangeSegmentID"].ToString() == "9")
                 {
                     if (Session["userid"] != null)
                     {
-                        strDate = _filname.Substring(7, 8);
+                        strDate = fileName.Substring(7, 8);
                         strDay = strDate.Substring(0, 2);
                         strMonth = strDate.Substring(2, 2);
                         strYear = strDate.Substring(4, 4);
@@ -125,10 +120,10 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
                         InputType[3] = "I";
                         InputValue[0] = "InsertDailyComMargin";
                         InputValue[1] = strDate;
-                        InputValue[2] = virtualPath.ToString().Trim();
+                        InputValue[2] = SqlDestination.Trim();
                         InputValue[3] = Session["userid"].ToString();
                         SQLProcedures.SelectProcedureArr("[NCDEX_DailyComMargin]", InputName, InputType, InputValue);
-                        importstatus.Text = "File " + _filname + "Successfully Uploaded";
+                        importstatus.Text = "File " + fileName + "Successfully Uploaded";
                     }
                 }
 
@@ -137,7 +132,7 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
 
             importstatus.Text += "Error importing. Please try again";
 
@@ -149,9 +144,9 @@ public partial class management_frmScriptIsinBSE : System.Web.UI.Page
                 System.IO.File.Delete(UploadPath);
             }
 
-            if (System.IO.File.Exists(virtualPath))
+            if (System.IO.File.Exists(SqlDestination))
             {
-                System.IO.File.Delete(virtualPath);
+                System.IO.File.Delete(SqlDestination);
             }
         }
     }

@@ -54,32 +54,25 @@ public partial class management_frm_INRXClosingRates : System.Web.UI.Page
 
             string fileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             systemfilepath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName);
-            System.IO.FileInfo FICSV = new System.IO.FileInfo(systemfilepath);
             SqlDestination = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
-            System.IO.FileInfo FICSVSql = new System.IO.FileInfo(systemfilepath);
-            string[] SP_Parameters = new string[3];
 
 
             if (OFDSelectFile.HasFile == true)
             {
-                string fullpath1 = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                string fullPath = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
                 OFDSelectFile.PostedFile.SaveAs(System.IO.Path.GetFullPath(SqlDestination));
                 #region "Testing Required"
-                oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
-                oGenericStoreProcedure = new GenericStoreProcedure();
-                oGenericMethod = new GenericMethod();
-
                 if (Session["userid"] != null)
                 {
                     DataSet dsdata;
                     //Generate DataSet
-                    string[] SP_Parameters1 = {
+                    string[] SP_Parameters = {
                                              "Module|" + GenericStoreProcedure.ParamDBType.Varchar + "|100|INRXClosingRates|" + GenericStoreProcedure.ParamType.Value,
-                                             "FilePath|" + GenericStoreProcedure.ParamDBType.Varchar + "|250|" +  SqlDestination.ToString().Trim() + "|" + GenericStoreProcedure.ParamType.Value,
+                                             "FilePath|" + GenericStoreProcedure.ParamDBType.Varchar + "|250|" +  SqlDestination.Trim() + "|" + GenericStoreProcedure.ParamType.Value,
                                              "ModifyUser|" + GenericStoreProcedure.ParamDBType.Varchar + "|50|" +  Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Value,
                                             };
 
-                    dsdata = oGenericStoreProcedure.Procedure_DataSet(SP_Parameters1, "Import_INRXClosingRates");
+                    dsdata = oGenericStoreProcedure.Procedure_DataSet(SP_Parameters, "Import_INRXClosingRates");
                     ViewState["dataset"] = dsdata;
 
 
@@ -88,7 +81,7 @@ public partial class management_frm_INRXClosingRates : System.Web.UI.Page
                         string StrDate = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
 
                         string filepath = "../ExportFiles/ServerDebugging/Import_Sapien_Trades" + StrDate + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(SP_Parameters1, "Import_INRXClosingRates"), filepath, false);
+                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(SP_Parameters, "Import_INRXClosingRates"), filepath, false);
                     }
 
                     if (dsdata.Tables.Count > 0)
