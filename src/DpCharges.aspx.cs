@@ -44,8 +44,8 @@ public partial class management_Config_DpCharges : System.Web.UI.Page, System.We
        
         if (!IsPostBack)
         {
-            string Url = System.Web.HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(Url);
+            string URL = System.Web.HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(URL);
         
         }
     }
@@ -79,21 +79,19 @@ public partial class management_Config_DpCharges : System.Web.UI.Page, System.We
         FillDPCombo(Convert.ToString(cmbCompany.Value));
         // This is registered on every request, postbacks included, so the client always has
         // CallServer.
-        string cbReference4 = Page.ClientScript.GetCallbackEventReference(this, "arg", "ReceiveServerData", "context");
-        string callbackScript4 = "function CallServer(arg, context){ " + cbReference4 + ";}";
-        Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "CallServer", callbackScript4, true);
+        string cbReference = Page.ClientScript.GetCallbackEventReference(this, "arg", "ReceiveServerData", "context");
+        string callbackScript = "function CallServer(arg, context){ " + cbReference + ";}";
+        Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "CallServer", callbackScript, true);
     }
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        string strArg = eventArgument.ToString();
-        string strComboCompany = strArg;
         // The expected argument is "DP~companyId". Any other prefix leaves data null, and that
         // null is what the callback returns.
-        string[] arg = strComboCompany.Split('~');
+        string[] arg = eventArgument.Split('~');
         if (arg[0] == "DP")
         {
             // The chosen company id is kept in session for later requests.
-            Session["Key"] = arg[1].ToString();
+            Session["Key"] = arg[1];
             DT = oDBEngine.GetDataTable("tbl_master_companyDp", "dp_dpid,dp_depository", " dp_companyId='" + SqlText(arg[1]) + "'");
             if (DT.Rows.Count > 0)
             {

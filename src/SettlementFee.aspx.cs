@@ -19,8 +19,8 @@ public partial class management_SettlementFee : System.Web.UI.Page
     {
         if (!IsPostBack)
         {
-            string strRedirectPage = System.Web.HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(strRedirectPage);
+            string URL = System.Web.HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(URL);
         }
     }
 
@@ -30,12 +30,11 @@ public partial class management_SettlementFee : System.Web.UI.Page
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
         }
-        DBEngine objEngine = new DBEngine(ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
         // Finds the company-exchange id whose "exchange short name-segment" label matches the
         // user's last segment; when no exchange row joins, the membership type stands in for that
         // label.
-        string[,] strSegments = objEngine.GetFieldValue(@"(select A.EXCH_INTERNALID AS exch_internalId ,isnull((TME.EXH_ShortName + '-' + A.EXCH_SEGMENTID),exch_membershipType) AS segment_name from (SELECT TMCE.* FROM TBL_MASTER_COMPANYEXCHANGE AS TMCE WHERE  TMCE.EXCH_COMPID='" + Session["LastCompany"].ToString().Replace("'", "''") + "' ) AS A LEFT OUTER JOIN   TBL_MASTER_EXCHANGE AS TME ON TME.EXH_CNTID=A.EXCH_EXCHID) as K", "exch_internalId", " ltrim(rtrim(segment_name)) in(select ltrim(rtrim(seg_name)) from tbl_master_segment where seg_id='" + System.Web.HttpContext.Current.Session["userlastsegment"].ToString().Replace("'", "''") + "')", 1);
+        string[,] strSegments = oDBEngine.GetFieldValue(@"(select A.EXCH_INTERNALID AS exch_internalId ,isnull((TME.EXH_ShortName + '-' + A.EXCH_SEGMENTID),exch_membershipType) AS segment_name from (SELECT TMCE.* FROM TBL_MASTER_COMPANYEXCHANGE AS TMCE WHERE  TMCE.EXCH_COMPID='" + Session["LastCompany"].ToString().Replace("'", "''") + "' ) AS A LEFT OUTER JOIN   TBL_MASTER_EXCHANGE AS TME ON TME.EXH_CNTID=A.EXCH_EXCHID) as K", "exch_internalId", " ltrim(rtrim(segment_name)) in(select ltrim(rtrim(seg_name)) from tbl_master_segment where seg_id='" + System.Web.HttpContext.Current.Session["userlastsegment"].ToString().Replace("'", "''") + "')", 1);
         string strSegment = "0";
         // The lookup signals no match with "n", so the grid then filters on segment "0" instead of
         // an empty value.
@@ -57,8 +56,8 @@ public partial class management_SettlementFee : System.Web.UI.Page
     protected void cmbExport_SelectedIndexChanged(object sender, EventArgs e)
     {
         // Export values 1 to 4 map to PDF, Excel, RTF and CSV; any other value writes nothing.
-        int Type = int.Parse(cmbExport.SelectedItem.Value.ToString());
-        switch (Type)
+        int exportType = int.Parse(cmbExport.SelectedItem.Value.ToString());
+        switch (exportType)
         {
             case 1:
                 exporter.WritePdfToResponse();
@@ -91,13 +90,12 @@ public partial class management_SettlementFee : System.Web.UI.Page
 
     protected void ServiceTaxGrid_CommandButtonInitialize(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewCommandButtonEventArgs e)
     {
-        int iIndex1 = e.VisibleIndex;
         // A rate that already has an end date gets its command buttons disabled, so only
         // open-ended rates stay editable.
-        string Name = ServiceTaxGrid.GetRowValues(iIndex1, "SettlementFee_DateTo").ToString();
+        string dateTo = ServiceTaxGrid.GetRowValues(e.VisibleIndex, "SettlementFee_DateTo").ToString();
         // Only a value that is blank as text keeps the buttons enabled; a null from GetRowValues
         // would throw in ToString before this check.
-        if (Name != "")
+        if (dateTo != "")
         {
             e.Enabled = false;
         }

@@ -19,8 +19,8 @@ public partial class management_SpotExpiry : System.Web.UI.Page
 
         if (!IsPostBack)
         {
-            string PageAccess = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(PageAccess);
+            string URL = HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(URL);
         }
 
     } 
@@ -41,7 +41,7 @@ public partial class management_SpotExpiry : System.Web.UI.Page
             SPCall();
         else
         {
-            if (txtAsset_hidden.Text.ToString().Trim() != "")
+            if (txtAsset_hidden.Text.Trim() != "")
                 SPCall();
             else
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "alertstatus", "RecordDisplay('Please Select Asset!');", true);
@@ -80,10 +80,10 @@ public partial class management_SpotExpiry : System.Web.UI.Page
         }
         else
         {
-            pvarValue[2] = txtAsset_hidden.Text.ToString().Trim();
+            pvarValue[2] = txtAsset_hidden.Text.Trim();
         }
         pvarValue[3] = HttpContext.Current.Session["ExchangeSegmentID"].ToString().Trim();
-        pvarValue[4] = ChkRollBack.Checked.ToString().Trim();
+        pvarValue[4] = ChkRollBack.Checked.ToString();
         pvarValue[5] = HttpContext.Current.Session["userid"].ToString();
         pvarValue[6] = Session["LastSettNo"].ToString().Substring(0, 7);
         pvarValue[7] = Session["LastSettNo"].ToString().Substring(7, 1);

@@ -15,15 +15,14 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
     Converter oconverter = new Converter();
     DataSet ds = new DataSet();
-    ExcelFile objExcel = new ExcelFile();
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
 
         if (!IsPostBack)
         {
-            string PageAccess = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(PageAccess);
+            string URL = HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(URL);
         }
 
         
@@ -64,64 +63,62 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
     void ICallbackEventHandler.RaiseCallbackEvent(String eventArgument)
     {
         // Note eventArgument will contain Value of Key..
-        String strDetails = eventArgument.ToString();
+        string[] parts = null;
+        parts = eventArgument.Split('~');
 
-        string[] ssplit1 = null;
-        ssplit1 = strDetails.Split('~');
-
-        String etid = "";
-        String etname = "";
+        String ids = "";
+        String idNames = "";
 
         string[] ssplitPageSymbols = null;
         string[] ssplitSymbol = null;
-        ssplitPageSymbols = ssplit1[1].Split(',');
+        ssplitPageSymbols = parts[1].Split(',');
         int nSymLoop;
 
-        string[] sExchnage;
+        string[] sExchange;
         string[] sArrMulti;
 
         for (nSymLoop = 0; nSymLoop < ssplitPageSymbols.Length; nSymLoop++)
         {
 
-            if (ssplit1[0] != "Clients")
+            if (parts[0] != "Clients")
             {
                 ssplitSymbol = ssplitPageSymbols[nSymLoop].Split(';');
 
-                if (etid == "")
+                if (ids == "")
                 {
-                    etid = ssplitSymbol[0];
-                    etname = ssplitSymbol[0] + ";" + ssplitSymbol[1];
+                    ids = ssplitSymbol[0];
+                    idNames = ssplitSymbol[0] + ";" + ssplitSymbol[1];
                 }
                 else
                 {
-                    etid = etid + "," + ssplitSymbol[0];
-                    etname = etname + "," + ssplitSymbol[0] + ";" + ssplitSymbol[1];
+                    ids = ids + "," + ssplitSymbol[0];
+                    idNames = idNames + "," + ssplitSymbol[0] + ";" + ssplitSymbol[1];
                 }
             }
             else
             {
                 sArrMulti = ssplitPageSymbols[nSymLoop].Split(';');
-                sExchnage = sArrMulti[0].Split('-');
+                sExchange = sArrMulti[0].Split('-');
 
-                if (etid == "")
+                if (ids == "")
                 {
-                    etid = "'" + sExchnage[0] + "'";
-                    etname = "'" + sExchnage[0] + "'" + ";" + sArrMulti[1];
+                    ids = "'" + sExchange[0] + "'";
+                    idNames = "'" + sExchange[0] + "'" + ";" + sArrMulti[1];
                 }
                 else
                 {
-                    etid = etid + ",'" + sExchnage[0] + "'";
-                    etname = etname + ",'" + sExchnage[0] + "'" + ";" + sArrMulti[1];
+                    ids = ids + ",'" + sExchange[0] + "'";
+                    idNames = idNames + ",'" + sExchange[0] + "'" + ";" + sArrMulti[1];
                 }
             }
 
-            if (ssplit1[0] == "ScripsExchange")
+            if (parts[0] == "ScripsExchange")
             {
-                data = "ScripsExchange~" + etid;
+                data = "ScripsExchange~" + ids;
             }
-            if (ssplit1[0] == "Clients")
+            if (parts[0] == "Clients")
             {
-                data = "Clients~" + etid;
+                data = "Clients~" + ids;
             }
 
         }
@@ -132,9 +129,9 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
 
     protected void btngenerate_Click(object sender, EventArgs e)
     {
-        if (ddlaction.SelectedItem.Value.ToString().Trim() == "0")
+        if (ddlaction.SelectedItem.Value.Trim() == "0")
         {
-            processs();
+            process();
         }
         else
         {
@@ -143,7 +140,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
 
 
     }
-    private void processs()
+    private void process()
     {
         using (SqlConnection conn = new SqlConnection(System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"]))
         {
@@ -167,7 +164,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             }
             else
             {
-                cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.ToString().Trim());
+                cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.Trim());
             }
             if (rdbInstrumentALL.Checked)
             {
@@ -175,7 +172,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             }
             else
             {
-                cmd.Parameters.AddWithValue("@Instrument", HiddenField_Scrip.Value.ToString().Trim());
+                cmd.Parameters.AddWithValue("@Instrument", HiddenField_Scrip.Value.Trim());
             }
 
             cmd.Parameters.AddWithValue("@EXCHANGESEGMENT", HttpContext.Current.Session["ExchangeSegmentID"].ToString());
@@ -208,31 +205,31 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
 
     private void contractcheck()
     {
-        DataTable cont = new DataTable();
-        int coun;
+        DataTable contracts = new DataTable();
+        int count;
 
         if (rdbClientALL.Checked == true && rdbInstrumentALL.Checked == true)
         {
-            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", "COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
+            contracts = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", "COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
 
         }
         if (rdbClientSelected.Checked == true && rdbInstrumentALL.Checked == true)
         {
-            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
+            contracts = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
 
         }
         if (rdbInstrumentSelected.Checked == true)
         {
-            cont = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", (rdbClientSelected.Checked == true ? "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND " : "") + "COMCustomerTrades_ProductSeriesID IN(" + QuoteList(HiddenField_Scrip.Value) + ") AND  COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
+            contracts = oDBEngine.GetDataTable("Trans_COMCustomerTrades", "DISTINCT COMCustomerTrades_CONTRACTNOTENUMBER", (rdbClientSelected.Checked == true ? "COMCustomerTrades_CustomerID IN (" + QuoteList(HiddenField_Client.Value) + ") AND " : "") + "COMCustomerTrades_ProductSeriesID IN(" + QuoteList(HiddenField_Scrip.Value) + ") AND  COMCustomerTrades_SettlementType='" + Session["LastSettNo"].ToString().Substring(7, 1) + "' AND COMCustomerTrades_SettlementNumber='" + Session["LastSettNo"].ToString().Substring(0, 7) + "' and COMCustomerTrades_TradeDate between '" + dtfrom.Value + "' and '" + dtto.Value + "' and COMCustomerTrades_ExchangeSegment='" + Convert.ToInt32(Session["usersegid"].ToString()) + "' and COMCustomerTrades_Companyid='" + Session["LastCompany"].ToString() + "'", "COMCustomerTrades_CONTRACTNOTENUMBER");
 
         }
-        coun = cont.Rows.Count;
+        count = contracts.Rows.Count;
 
-        if (coun > 1)
+        if (count > 1)
         {
             ScriptManager.RegisterStartupScript(this, this.GetType(), "confirmmessage", "confirmmessage();", true);
         }
-        else if (coun == 0 || cont.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == "")
+        else if (count == 0 || contracts.Rows[0]["COMCustomerTrades_CONTRACTNOTENUMBER"].ToString().Trim() == "")
         {
             delcontract();
         }
@@ -249,10 +246,8 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
     private void export()
     {
         ds = (DataSet)this.ViewState["dataset"];
-        DataTable dtss = new DataTable();
-        dtss = ds.Tables[1];
 
-        oconverter.ExportToExcel(dtss, "Brkg Not Set For Following Clients");
+        oconverter.ExportToExcel(ds.Tables[1], "Brkg Not Set For Following Clients");
     }
     protected void btnregenerate_Click(object sender, EventArgs e)
     {
@@ -285,7 +280,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             }
             else
             {
-                cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.ToString().Trim());
+                cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.Trim());
             }
             if (rdbInstrumentALL.Checked)
             {
@@ -293,7 +288,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             }
             else
             {
-                cmd.Parameters.AddWithValue("@Instrument", HiddenField_Scrip.Value.ToString().Trim());
+                cmd.Parameters.AddWithValue("@Instrument", HiddenField_Scrip.Value.Trim());
             }
 
             cmd.Parameters.AddWithValue("@EXCHANGESEGMENT", HttpContext.Current.Session["ExchangeSegmentID"].ToString());
@@ -306,6 +301,6 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
             ScriptManager.RegisterStartupScript(this, this.GetType(), "DELSTATUS", "ALERTSTATUS('17','0');", true);
         }
 
-        processs();
+        process();
     }
 }

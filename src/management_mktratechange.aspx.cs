@@ -37,8 +37,8 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     {
         if (!IsPostBack)
         {
-            String path = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(path);
+            String URL = HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(URL);
         }
 
     }
@@ -79,37 +79,36 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     /// <summary>
     /// The argument has the form "Kind~id;label,id;label,...". For example "Scrips~10;ABC,12;XYZ"
     /// sets Scrips to "10,12" and returns "Scrips~10;ABC,12;XYZ". Only the "Scrips" kind stores
-    /// anything. An argument without '~' throws an IndexOutOfRangeException at array[1].
+    /// anything. An argument without '~' throws an IndexOutOfRangeException at parts[1].
     /// </summary>
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
 
-        string data1 = eventArgument.ToString();
-        string[] array = data1.Split('~');
-        string one = "";
-        string all = "";
-        string[] values = array[1].Split(',');
+        string[] parts = eventArgument.Split('~');
+        string ids = "";
+        string idNames = "";
+        string[] values = parts[1].Split(',');
         for (int i = 0; i < values.Length; i++)
         {
-            if (array[0] != "OrderNo")
+            if (parts[0] != "OrderNo")
             {
                 String[] split = values[i].Split(';');
-                if (one == "")
+                if (ids == "")
                 {
-                    one = split[0];
-                    all = split[0] + ";" + split[1];
+                    ids = split[0];
+                    idNames = split[0] + ";" + split[1];
                 }
                 else
                 {
-                    one = one + "," + split[0];
-                    all = all + "," + split[0] + ";" + split[1];
+                    ids = ids + "," + split[0];
+                    idNames = idNames + "," + split[0] + ";" + split[1];
                 }
             }
         }
-        if (array[0] == "Scrips")
+        if (parts[0] == "Scrips")
         {
-            Scrips = one;
-             data = "Scrips~" + all;
+            Scrips = ids;
+             data = "Scrips~" + idNames;
         }
     }
     #endregion
@@ -170,10 +169,10 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     }
     private void bindgrid()
     {
-        using (SqlConnection con1 = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
+        using (SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
         {
             SqlCommand cmd = new SqlCommand();
-            cmd.Connection = con1;
+            cmd.Connection = con;
             cmd.CommandText = "[Sp_MKtRateChangeCM]";
             cmd.CommandType = CommandType.StoredProcedure;
             // The same stored procedure serves both reading and saving. @TYPE selects the mode,
@@ -241,8 +240,8 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
             grdmktrate.DataBind();
             // This is the client id of the first data row's rate box, where focus starts.
             string startpos_id = "grdmktrate_ctl02_txtUnitPric";
-            string val = oconverter.ArrangeDate2(dtFor.Value.ToString());
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "DISPLAY", "DISPLAY('" + val + "');", true);
+            string dateText = oconverter.ArrangeDate2(dtFor.Value.ToString());
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "DISPLAY", "DISPLAY('" + dateText + "');", true);
             ScriptManager.RegisterStartupScript(this, this.GetType(), "tabindexset1", "tabindexset('" + startpos_id + "');", true);
         }
         else
@@ -254,22 +253,22 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
     }
     protected void txtUnitPric_TextChanged(object sender, EventArgs e)
     {
-        string val = ((TextBox)sender).Text.ToString();
+        string rate = ((TextBox)sender).Text;
         string id = ((TextBox)sender).ClientID;
-        string[] id1 = id.Split('_');
-        string val1 = id1[1].ToString();
+        string[] idParts = id.Split('_');
+        string rowPart = idParts[1];
         // The client id has the form "grdmktrate_ctlNN_txtUnitPric". The part after "ctl" is the
         // row number, and data rows start at ctl02. So "ctl05" gives rowno 5 and grid row 3.
-        int rowno = Convert.ToInt32(val1.Substring(3));
+        int rowno = Convert.ToInt32(rowPart.Substring(3));
         TextBox txtMarketValue = (TextBox)grdmktrate.Rows[rowno - 2].FindControl("txtMarketValue");
         TextBox txtUnitPriceQuantity = (TextBox)grdmktrate.Rows[rowno - 2].FindControl("txtUnitPriceQuantity");
         // Market value is rate times quantity, for example 12.50 × 40 = 500.00. A blank or
         // non-numeric rate or quantity throws a FormatException here.
-        txtMarketValue.Text = Convert.ToString(Convert.ToDecimal(val) * Convert.ToDecimal(txtUnitPriceQuantity.Text));
+        txtMarketValue.Text = Convert.ToString(Convert.ToDecimal(rate) * Convert.ToDecimal(txtUnitPriceQuantity.Text));
         string startpos_id = null;
         // This builds the id of the next row's rate box so focus moves down. For example
         // "grdmktrate_ctl05_txtUnitPric" becomes "grdmktrate_ctl06_txtUnitPric".
-        startpos_id = id1[0].ToString() + "_" + val1.Substring(0, 3) + (rowno + 1).ToString("00") + "_" + id1[2].ToString();
+        startpos_id = idParts[0] + "_" + rowPart.Substring(0, 3) + (rowno + 1).ToString("00") + "_" + idParts[2];
         ScriptManager.RegisterStartupScript(this, this.GetType(), "tabindexset", "tabindexset('" + startpos_id + "');", true);
     }
     protected void btnupdate_Click(object sender, EventArgs e)
@@ -302,14 +301,14 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
         }
         int result = 0;
         // The whole grid is sent as one XML document, so all rows are saved in a single call.
-        string data = oconverter.ConvertDataTableToXML(dt);
+        string xml = oconverter.ConvertDataTableToXML(dt);
         string connectionString = ConfigurationManager.AppSettings["DBConnectionDefault"];
-        using (SqlConnection con1 = new SqlConnection(connectionString))
+        using (SqlConnection con = new SqlConnection(connectionString))
         {
-            con1.Open();
-            SqlCommand cmd = new SqlCommand("[Sp_MKtRateChangeCM]", con1);
+            con.Open();
+            SqlCommand cmd = new SqlCommand("[Sp_MKtRateChangeCM]", con);
             cmd.CommandType = CommandType.StoredProcedure;
-            cmd.Parameters.AddWithValue("@ALLMKTRATEDATE", data);
+            cmd.Parameters.AddWithValue("@ALLMKTRATEDATE", xml);
             cmd.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
             cmd.Parameters.AddWithValue("@Companyid", Session["LastCompany"].ToString());
             cmd.Parameters.AddWithValue("@date", dtFor.Value);
@@ -319,7 +318,7 @@ public partial class management_mktratechange : System.Web.UI.Page, System.Web.U
             cmd.Parameters.AddWithValue("@TYPE", "UPDATE");
 
             result = cmd.ExecuteNonQuery();
-            con1.Close();
+            con.Close();
         }
         // The success alert appears only when the procedure reports affected rows. A result of
         // zero, or -1 under SET NOCOUNT ON, shows nothing.
