@@ -51,19 +51,19 @@ public class management_GenerateCFMTM : System.Web.UI.Page, System.Web.SessionSt
 
     private void Date()
     {
-        string[,] lastsettnumber;
-        lastsettnumber = oDBEngine.GetFieldValue("Master_Settlements", "cast(Settlements_StartDateTime as varchar)+','+cast(Settlements_FundsPayout as varchar)+','+cast(Settlements_EndDateTime as varchar)", " Ltrim(RTRIM(settlements_Number))='" + Session["LastSettNo"].ToString().Substring(0, 7).Replace("'", "''") + "' and ltrim(RTRIM(settlements_TypeSuffix))='" + Session["LastSettNo"].ToString().Substring(7, 1).Replace("'", "''") + "' and settlements_ExchangeSegmentId='" + HttpContext.Current.Session["ExchangeSegmentID"].ToString().Replace("'", "''") + "'", 1);
+        string[,] settlementDates;
+        settlementDates = oDBEngine.GetFieldValue("Master_Settlements", "cast(Settlements_StartDateTime as varchar)+','+cast(Settlements_FundsPayout as varchar)+','+cast(Settlements_EndDateTime as varchar)", " Ltrim(RTRIM(settlements_Number))='" + Session["LastSettNo"].ToString().Substring(0, 7).Replace("'", "''") + "' and ltrim(RTRIM(settlements_TypeSuffix))='" + Session["LastSettNo"].ToString().Substring(7, 1).Replace("'", "''") + "' and settlements_ExchangeSegmentId='" + HttpContext.Current.Session["ExchangeSegmentID"].ToString().Replace("'", "''") + "'", 1);
 
-        if (lastsettnumber[0, 0] != "n")
+        if (settlementDates[0, 0] != "n")
         {
-            string[] format;
-            format = lastsettnumber[0, 0].ToString().Split(',');
+            string[] dates;
+            dates = settlementDates[0, 0].Split(',');
 
             dtFrom.EditFormatString = oconverter.GetDateFormat("Date");
-            dtFrom.Value = Convert.ToDateTime(format[0].ToString().Trim());
+            dtFrom.Value = Convert.ToDateTime(dates[0].Trim());
 
             dtTo.EditFormatString = oconverter.GetDateFormat("Date");
-            dtTo.Value = Convert.ToDateTime(format[2].ToString().Trim());
+            dtTo.Value = Convert.ToDateTime(dates[2].Trim());
         }
 
     }

@@ -52,20 +52,20 @@ public partial class management_MarginHoldback : System.Web.UI.Page
         }
 
         // The Client query value must be present, or ToString throws.
-        string ClientID = Request.QueryString["Client"].ToString();
+        string clients = Request.QueryString["Client"].ToString();
         // The client is passed wrapped in quotes with embedded quotes doubled, e.g. O'Neil becomes
         // 'O''Neil'.
-        ClientID = "'" + ClientID.Replace("'", "''") + "'";
+        clients = "'" + clients.Replace("'", "''") + "'";
         string branch = Request.QueryString["Branch"].ToString();
-        string str = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-        SqlConnection con = new SqlConnection(str);
+        string strConn = ConfigurationSettings.AppSettings["DBConnectionDefault"];
+        SqlConnection con = new SqlConnection(strConn);
         SqlCommand cmd = new SqlCommand("Sp_MarginStocksInward/OutwardRegister", con);
         cmd.CommandType = CommandType.StoredProcedure;
         // The from-date is today's date from GetDate, formatted as a short date string in the
         // server culture; "0" goes as the to-date, so holdings are as of today.
         cmd.Parameters.AddWithValue("@fromdate", oDBEngine.GetDate().ToShortDateString());
         cmd.Parameters.AddWithValue("@todate", "0");
-        cmd.Parameters.AddWithValue("@clients", ClientID);
+        cmd.Parameters.AddWithValue("@clients", clients);
         cmd.Parameters.AddWithValue("@segment", segment);
         cmd.Parameters.AddWithValue("@CompanyID", Session["LastCompany"].ToString());
         cmd.Parameters.AddWithValue("@Finyear", Session["LastFinYear"].ToString());

@@ -83,7 +83,7 @@ public class management_frm_SlipBookStock : System.Web.UI.Page
 
     protected void ddlSlipType_Callback1(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
     {
-        ddlSlipType.JSProperties["cpDataExists"] = GetContactName(e.Parameter.ToString());
+        ddlSlipType.JSProperties["cpDataExists"] = GetContactName(e.Parameter);
     }
 
     [WebMethod]
@@ -93,8 +93,7 @@ public class management_frm_SlipBookStock : System.Web.UI.Page
         string[] InputType = new string[5];
         string[] InputValue = new string[5];
 
-        string strOfficeAddress = custid;
-        string[] datas = strOfficeAddress.Split('~');
+        string[] datas = custid.Split('~');
         InputName[0] = "DpId";
         InputType[0] = "V";
         InputValue[0] = datas[0];
@@ -131,12 +130,12 @@ public class management_frm_SlipBookStock : System.Web.UI.Page
     // This function called on DpID changed. Fetches latest entries from DB...start
     protected void ddlDPID_Callback(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
     {
-        ddlSlipType.JSProperties["cpDataExists"] = GetContactName(e.Parameter.ToString());
+        ddlSlipType.JSProperties["cpDataExists"] = GetContactName(e.Parameter);
     }
 
     protected void ASPxComboBox1_Callback(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
     {
-        string[] Valuedays = e.Parameter.ToString().Split('~');
+        string[] books = e.Parameter.Split('~');
         DataTable dt = new DataTable();
         SqlConnection SqlConn = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]);
         try
@@ -160,15 +159,15 @@ public class management_frm_SlipBookStock : System.Web.UI.Page
             else { CmdOp.Parameters.AddWithValue("@BookNoFrom", System.DBNull.Value); }
             CmdOp.Parameters.AddWithValue("@SlipNoFrom", txtSlipNoFrom.Text);
             CmdOp.Parameters.AddWithValue("@SlipNoTo", txtSlipNoTo.Text);
-            if (Valuedays[0] != "")
+            if (books[0] != "")
             {
-                CmdOp.Parameters.AddWithValue("@BookNoTo", Valuedays[0]);
+                CmdOp.Parameters.AddWithValue("@BookNoTo", books[0]);
             }
             else
             { CmdOp.Parameters.AddWithValue("@BookNoTo", System.DBNull.Value); }
-            if (Valuedays[1] != "")
+            if (books[1] != "")
             {
-                CmdOp.Parameters.AddWithValue("TotalNoOfBooks", Valuedays[1]);
+                CmdOp.Parameters.AddWithValue("TotalNoOfBooks", books[1]);
             }
             else
             { CmdOp.Parameters.AddWithValue("TotalNoOfBooks", System.DBNull.Value); }

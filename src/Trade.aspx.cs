@@ -61,7 +61,7 @@ public partial class management_trade : System.Web.UI.Page
             case "Last":
                 pageindex = int.Parse(TotalPages.Value); break;
             default:
-                pageindex = int.Parse(e.CommandName.ToString()); break;
+                pageindex = int.Parse(e.CommandName); break;
         }
         bind();
     }
@@ -103,15 +103,15 @@ public partial class management_trade : System.Web.UI.Page
                     System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide1", "Disable('P');", true);
                 }
 
-                if (pageindex >= int.Parse(TotalPages.Value.ToString()))
+                if (pageindex >= int.Parse(TotalPages.Value))
                 {
-                    pageindex = int.Parse(TotalPages.Value.ToString()) - 1;
+                    pageindex = int.Parse(TotalPages.Value) - 1;
                     System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide2", "Disable('N');", true);
                 }
 
-                if (pageindex >= int.Parse(TotalPages.Value.ToString()) - 1)
+                if (pageindex >= int.Parse(TotalPages.Value) - 1)
                 {
-                    pageindex = int.Parse(TotalPages.Value.ToString()) - 1;
+                    pageindex = int.Parse(TotalPages.Value) - 1;
                     System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "hide2", "Disable('N');", true);
                 }
                 grdTradeProcess.PageIndex = pageindex;
@@ -135,23 +135,17 @@ public partial class management_trade : System.Web.UI.Page
 
     protected void btncancel_Click(object sender, EventArgs e)
     {
-        DataTable objdt = new DataTable();
-        objdt = ds.Tables[0];
-        Session["KeyVal1"] = objdt;
+        Session["KeyVal1"] = ds.Tables[0];
 
     }
     protected void btnremaining_Click(object sender, EventArgs e)
     {
-        DataTable objdt = new DataTable();
-        objdt = ds.Tables[0];
-        Session["KeyVal1"] = objdt;
+        Session["KeyVal1"] = ds.Tables[0];
 
     }
     protected void btndefault_Click(object sender, EventArgs e)
     {
-        DataTable objdt = new DataTable();
-        objdt = ds.Tables[0];
-        Session["KeyVal1"] = objdt;
+        Session["KeyVal1"] = ds.Tables[0];
 
     }
 

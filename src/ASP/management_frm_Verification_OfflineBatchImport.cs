@@ -220,7 +220,7 @@ namespace ASP {
         /// </summary>
         public string dp;
 
-        private DataTable DtAllSlipVerifiy;
+        private DataTable DtAllSlipVerify;
         private DataSet VerificationPageDs = new DataSet();
         private SqlDataAdapter VerificationPageDa = new SqlDataAdapter();
         private DBEngine oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
@@ -323,7 +323,7 @@ namespace ASP {
                 BindGrid(GvMatchedRecord, VerificationPageDs.Tables[0]);
                 if (VerificationPageDs.Tables.Count > 1) {
                     BindComboColumn(CmbSlip, VerificationPageDs.Tables[1], "SlipText", "SlipValue");
-                    DtAllSlipVerifiy = VerificationPageDs.Tables[1];
+                    DtAllSlipVerify = VerificationPageDs.Tables[1];
                 }
             }
         }
@@ -536,13 +536,6 @@ namespace ASP {
             return string.Empty;
         }
 
-        private string ComboSelectedText_Exist(ASPxComboBox Cmb) {
-            if (Cmb.SelectedItem != null) {
-                return Cmb.SelectedItem.Value.ToString();
-            }
-            return string.Empty;
-        }
-
         private bool ComboSelectedText_Existbool(ASPxComboBox Cmb) {
             if (Cmb.SelectedItem != null) {
                 return true;
@@ -647,7 +640,7 @@ namespace ASP {
             string exchange = Fetch_Exchange(clientId);
             marketTypes = Fetch_MarketType(exchange);
             BindCombo(comboMktFrom, marketTypes, "NsdlMarketType_Description", "NsdlMarketType_dpmcode");
-            comboMktFrom.Text = ComboSelectedText_Existbool(comboMktFrom) ? ComboSelectedText_Exist(comboMktFrom) : marketTypeText;
+            comboMktFrom.Text = ComboSelectedText_Existbool(comboMktFrom) ? ComboSelectedValue_Exist(comboMktFrom) : marketTypeText;
 
             TextBox txtSettFrom = (TextBox)grid.FindEditFormTemplateControl("txtsettfrm");
             txtSettFrom.Attributes.Add("onkeyup", "CallAjaxSettlementfrm(this,'Searchsettlementfrom',event)");
@@ -671,7 +664,7 @@ namespace ASP {
             string otherMarketTypeText = grid.GetRowValues(rowIndex, "OtherMarketType").ToString();
             marketTypes = Fetch_MarketType(this.ViewState["strTranTypeValue"].ToString(), exchangeCode);
             BindCombo(comboMarketTypeTo, marketTypes, "NsdlMarketType_Description", "NsdlMarketType_dpmcode");
-            comboMarketTypeTo.Text = ComboSelectedText_Existbool(comboMarketTypeTo) ? ComboSelectedText_Exist(comboMarketTypeTo) : otherMarketTypeText.Trim();
+            comboMarketTypeTo.Text = ComboSelectedText_Existbool(comboMarketTypeTo) ? ComboSelectedValue_Exist(comboMarketTypeTo) : otherMarketTypeText.Trim();
 
             TextBox txtSettlementTo = (TextBox)grid.FindEditFormTemplateControl("txtSettlementto");
             txtSettlementTo.Attributes.Add("onkeyup", "CallAjaxSettlementto(this,'Searchsettlementto',event)");
@@ -831,7 +824,7 @@ namespace ASP {
                 values.Add("CCCMID", hdnbplistcode.Value != "" ? hdnbplistcode.Value : exchangeCode);
                 values.Add("OtherDPID", hdnotherddpid.Value != "" ? hdnotherddpid.Value : txtDpId.Text);
                 values.Add("OtherClientID", "");
-                values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                 values.Add("SettlementNoto", hiddensettleto.Value != "" ? hiddensettleto.Value : txtSettlementTo.Text);
                 values.Add("NSDLDPID", "");
                 values.Add("NSDLClientid", "");
@@ -903,7 +896,7 @@ namespace ASP {
                     string otherDpId = AspTextBoxText_Existbool(txtCmBpId) ? txtCmBpId.Text.Substring(0, 8) : string.Empty;
                     string otherBenId = AspTextBoxText_Existbool(txtCmBpId) ? txtCmBpId.Text.Substring(8, 8) : string.Empty;
                     string cmBpId = AspTextBoxText_Existbool(txtCmBpId) ? txtCmBpId.Text.Substring(0, 8) : string.Empty;
-                    values.Add("MarketType", ComboSelectedText_Exist(comboMktFrom));
+                    values.Add("MarketType", ComboSelectedValue_Exist(comboMktFrom));
                     values.Add("SettlementFrom", txtSettFrom.Text);
                     if (Session["dp"].ToString() == "NSDL") {
                         values.Add("CMBPID", "");
@@ -928,7 +921,7 @@ namespace ASP {
                         values.Add("CounterClientID", "");
                         values.Add("ClearingHouseID", "");
                     }
-                    values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                    values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                     values.Add("OtherDepositoryID", "IN000026");
                     values.Add("CMID", "");
                     values.Add("OtherClientID", "");
@@ -961,7 +954,7 @@ namespace ASP {
                     values.Add("ClearingHouseID", "");
                     values.Add("SettlementNoto", "");
                 }
-                values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                 values.Add("OtherDepositoryID", "IN000026");
                 values.Add("CMID", "");
                 values.Add("OtherClientID", "");
@@ -971,7 +964,7 @@ namespace ASP {
                 string dpIdPart = AspTextBoxText_Existbool(txtDpIdSource) ? txtDpIdSource.Text.Substring(0, 8) : string.Empty;
                 string clientIdPart = AspTextBoxText_Existbool(txtClientId) ? txtClientId.Text.Substring(0, 8) : string.Empty;
                 if (comboTranType.Items.Count > 6) {
-                    values.Add("MarketType", ComboSelectedText_Exist(comboMktFrom));
+                    values.Add("MarketType", ComboSelectedValue_Exist(comboMktFrom));
                     values.Add("SettlementFrom", AspTextBoxText_Exist(txtSettFrom));
                     values.Add("CMBPID", "");
                     values.Add("CCCMID", "");
@@ -1025,13 +1018,13 @@ namespace ASP {
             }
             if (tranTypeValue == "5") {
                 if (comboTranType.Items.Count > 6) {
-                    values.Add("MarketType", ComboSelectedText_Exist(comboMktFrom));
+                    values.Add("MarketType", ComboSelectedValue_Exist(comboMktFrom));
                     values.Add("SettlementFrom", AspTextBoxText_Exist(txtSettFrom));
                     values.Add("CMBPID", "");
                     values.Add("CCCMID", AspxTextBoxText_Exist(txtCCCMID));
                     values.Add("OtherDPID", "");
                     values.Add("OtherBenID", "");
-                    values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                    values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                     values.Add("SettlementNoto", AspTextBoxText_Exist(txtSettlementTo));
                     values.Add("OtherDepositoryID", "");
                     values.Add("NSDLSettlement", "");
@@ -1051,7 +1044,7 @@ namespace ASP {
                     values.Add("CCCMID", AspxTextBoxText_Exist(txtCCCMID));
                     values.Add("OtherDPID", "");
                     values.Add("OtherBenID", "");
-                    values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                    values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                     values.Add("SettlementNoto", AspTextBoxText_Exist(txtSettlementTo));
                     values.Add("OtherDepositoryID", "");
                     values.Add("NSDLDPID", "");
@@ -1067,7 +1060,7 @@ namespace ASP {
                 string cmBpId = AspTextBoxText_Existbool(txtCmBpId) ? txtCmBpId.Text.Substring(0, 8) : string.Empty;
                 string cmBenId = AspTextBoxText_Existbool(txtCmBpId) ? txtCmBpId.Text.Substring(8, 8) : string.Empty;
                 string sourceDpId = AspTextBoxText_Existbool(txtDpIdSource) ? txtDpIdSource.Text.Substring(0, 8) : string.Empty;
-                values.Add("MarketType", ComboSelectedText_Exist(comboMktFrom));
+                values.Add("MarketType", ComboSelectedValue_Exist(comboMktFrom));
                 values.Add("SettlementFrom", AspTextBoxText_Exist(txtSettFrom));
                 if (Session["dp"].ToString() == "NSDL") {
                     values.Add("CMBPID", cmBpId);
@@ -1085,7 +1078,7 @@ namespace ASP {
                     values.Add("ClearingHouseID", hdnCHID.Value);
                 }
                 values.Add("CCCMID", hdnbplistcode.Value != "" ? hdnbplistcode.Value : exchangeCode);
-                values.Add("OtherMarketType", ComboSelectedText_Exist(comboMarketTypeTo));
+                values.Add("OtherMarketType", ComboSelectedValue_Exist(comboMarketTypeTo));
                 values.Add("SettlementNoto", hiddensettleto.Value != "" ? hiddensettleto.Value : AspTextBoxText_Exist(txtSettlementTo));
                 values.Add("OtherDepositoryID", "");
                 values.Add("NSDLDPID", "");
@@ -1200,7 +1193,7 @@ namespace ASP {
                     allSlips.Tables[0].Columns.Add("SlipType", typeof(string));
                     allSlips.Tables[0].Columns.Add("BenID", typeof(string));
                     allSlips.Tables[0].Columns.Add("DPID", typeof(string));
-                    foreach (DataRow row in DtAllSlipVerifiy.Rows) {
+                    foreach (DataRow row in DtAllSlipVerify.Rows) {
                         string[] slipParts = row[2].ToString().Split('+');
                         allSlips.Tables[0].Rows.Add(new object[] { slipParts[0], slipParts[1], slipParts[2], slipParts[3] });
                     }
