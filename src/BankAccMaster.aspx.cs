@@ -100,15 +100,13 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                 else if (ddlFileList.SelectedItem.Value == "2")
                 {
 
-                    string filePath = (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"].ToString() + FileName);
-
                     DataSet ds = getData(sourcePath, sheetName);
 
                     if (ds.Tables.Count > 0)
                     {
                         if (ds.Tables[0].Rows.Count > 0)
                         {
-                            CreateCSVFile(ds.Tables[0], (System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"]).ToString() + FileName);
+                            CreateCSVFile(ds.Tables[0], path);
 
                             ClearArray();
 
@@ -123,7 +121,7 @@ public class management_frmImportClosingRateNCDEX : System.Web.UI.Page
                             InputType[3] = "I";
                             InputType[4] = "V";
                             InputValue[0] = "InsertMarketStats";
-                            InputValue[1] = filePath.Trim();
+                            InputValue[1] = path.Trim();
                             InputValue[2] = Session["userid"].ToString();
                             InputValue[3] = HttpContext.Current.Session["ExchangeSegmentID"].ToString();
                             InputValue[4] = ddlFileList.SelectedItem.Value;

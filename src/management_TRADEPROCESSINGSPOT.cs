@@ -63,8 +63,7 @@ public partial class management_TRADEPROCESSINGSPOT : System.Web.UI.Page, System
     void ICallbackEventHandler.RaiseCallbackEvent(String eventArgument)
     {
         // Note eventArgument will contain Value of Key..
-        string[] parts = null;
-        parts = eventArgument.Split('~');
+        string[] parts = eventArgument.Split('~');
 
         String ids = "";
         String idNames = "";
